@@ -1,0 +1,8 @@
+namespace BreatheXs.Blazor.Services;
+
+public class ChartBuilderService
+{
+    public ChartBuilderService()
+    {
+    }
+}

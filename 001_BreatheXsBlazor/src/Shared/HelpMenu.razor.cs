@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Components;
+
+namespace BreatheXs.Blazor.Shared
+{
+    public partial class HelpMenu : ComponentBase
+    {
+    }
+}

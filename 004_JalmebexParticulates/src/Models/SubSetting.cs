@@ -1,0 +1,14 @@
+/*
+ * Holds one part of a composite setting: name, address, formula and value, all freely settable.
+ */
+using Jalmebex.Particulates.Interfaces;
+
+namespace Jalmebex.Particulates.Models;
+
+public class SubSetting : ISubSetting
+{
+    public string Name { get; set; }
+    public object Address { get; set; }
+    public string Formula { get; set; }
+    public object Value { get; set; }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+using Jalmebex.Mee.Interfaces;
+using Jalmebex.Mee.Services;
+
+namespace Jalmebex.Mee.Models.Functions
+{
+    public class codeFunction:IMeeFunction
+    {
+        public List<MeeFunction> GetInfo()
+        {
+            List<MeeFunction> functions = new List<MeeFunction>();
+            functions.Add( new MeeFunction("code", new Type[] { typeof(string) }, typeof(decimal), 1));
+            return functions;
+        }
+        public object Execute(Dictionary<string, object> args, ExpressionContext dc)
+        {
+            return (decimal)Convert.ToChar(MeeTextService.ToString(args["1"]));
+        }
+    }
+}

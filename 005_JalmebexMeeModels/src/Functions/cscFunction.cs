@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+using Jalmebex.Mee.Interfaces;
+using Jalmebex.Mee.Services;
+
+namespace Jalmebex.Mee.Models.Functions
+{
+    public class cscFunction:IMeeFunction
+    {
+        public List<MeeFunction> GetInfo()
+        {
+            List<MeeFunction> functions = new List<MeeFunction>();
+            functions.Add( new MeeFunction("csc", new Type[] { typeof(decimal) }, typeof(decimal), 1));
+            return functions;
+        }
+        public object Execute(Dictionary<string, object> args, ExpressionContext dc)
+        {
+            return Convert.ToDecimal(1.0 / Math.Sin(decimal.ToDouble(MeeNumberService.ToDecimal(args["1"]))));
+        }
+    }
+}

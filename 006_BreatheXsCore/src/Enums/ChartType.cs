@@ -1,0 +1,10 @@
+/*
+ * Chart styles: a connected line or separate scatter points.
+ */
+namespace BreatheXs.Core.Enums;
+
+public enum ChartType
+{
+    Line,
+    Scatter
+}

@@ -1,0 +1,9 @@
+/*
+ * Publish targets; LiveData is the only member, and its value is zero.
+ */
+namespace BreatheXs.Core.Enums;
+
+public enum Publish
+{
+    LiveData,
+}

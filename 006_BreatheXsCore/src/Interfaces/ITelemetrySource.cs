@@ -1,0 +1,6 @@
+namespace BreatheXs.Core.Interfaces
+{
+    public interface ITelemetrySource
+    {
+    }
+}
