@@ -225,7 +225,7 @@ public sealed class AirXsComms : IAirXsComms
         {
             ArgumentNullException.ThrowIfNull(comms);
             ushort[]? rawFirmwareVersion = await _modbusService.GetFirmwareVersionAsync(comms) ?? throw new InvalidDataException(nameof(rawFirmwareVersion));
-            return _firmwareVersionService.Convert(cpu: rawFirmwareVersion[0], dpm: rawFirmwareVersion[1], sensor: rawFirmwareVersion[2]);
+            return _firmwareVersionService.Convert(majorVersion: rawFirmwareVersion[0], minorVersion: rawFirmwareVersion[1], patchVersion: rawFirmwareVersion[2]);
         }
         catch (Exception ex)
         {
@@ -327,7 +327,7 @@ public sealed class AirXsComms : IAirXsComms
         try
         {
             ArgumentNullException.ThrowIfNull(comms);
-            if (comms.Protocol == CommsProtocol.offline)
+            if (comms.Protocol == CommsProtocol.Offline)
             {
                 throw new Exception("Cannot get the byte order for an offline device.");
             }

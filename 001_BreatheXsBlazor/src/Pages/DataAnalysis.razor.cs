@@ -117,7 +117,7 @@ public partial class DataAnalysis
         try
         {
             this.loading.Show();
-            this.chartLayout = this.chartService.CreateChartLayout(600, Units.DegreesC.GetDisplayName());
+            this.chartLayout = this.chartService.CreateChartLayout(600, Units.degreesCentigrade.GetDisplayName());
             await this.ResetChartAsync();
             await this.AddSensorSeriesAsync();
             this.alarmCount = this.alarms.Count;

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using BreatheXs.Core.Extensions;
 using BreatheXs.Core.Interfaces;
 using BreatheXs.Core.Models;
 using BreatheXs.Core.Repositories;
 using BreatheXs.Core.Services;
 using BreatheXs.Infrastructure.Interfaces;
-using BreatheXs.Infrastructure.Models;
 using BreatheXs.Infrastructure.Services;
 using Blazored.Toast.Services;
 using Jalmebex.Particulates.Extensions;
@@ -179,7 +177,7 @@ public sealed class Index : ComponentBase, IDisposable
     {
         try
         {
-            if (status == Status.Finished)
+            if (status == Status.Success)
             {
                 await SetupDisplayAsync();
             }

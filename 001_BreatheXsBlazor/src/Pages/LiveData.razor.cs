@@ -62,7 +62,7 @@ namespace BreatheXs.Blazor.Pages
                 {
                     Title = new Title
                     {
-                        Text = Jalmebex.Particulates.Enums.Units.ugm3
+                        Text = Jalmebex.Particulates.Enums.Units.ug
                         .GetDisplayName()
                     }
                 }

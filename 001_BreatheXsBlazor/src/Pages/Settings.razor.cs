@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
-using AirXsComms.Events;
 using Blazored.Modal;
 using Blazored.Modal.Services;
 using Blazored.Toast.Services;

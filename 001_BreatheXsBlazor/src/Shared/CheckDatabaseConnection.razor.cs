@@ -1,4 +1,3 @@
-using BreatheXs.Blazor.Models;
 using BreatheXs.Core.Repositories;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -16,7 +16,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Forms;
 using AirXsComms.Enums;
 using AirXsComms.Models;
-using BreatheXs.Core.Extensions;
 using Jalmebex.Particulates.Models;
 using Telerik.Blazor.Components;
 

@@ -6,7 +6,6 @@ using BreatheXs.Core.Interfaces;
 using BreatheXs.Core.Services;
 using Microsoft.AspNetCore.Components;
 using Telerik.Blazor.Components;
-using Telerik.Blazor.Extensions;
 using Jalmebex.Particulates.Enums;
 using Jalmebex.Particulates.Interfaces;
 

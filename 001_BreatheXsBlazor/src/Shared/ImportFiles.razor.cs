@@ -59,7 +59,7 @@ namespace BreatheXs.Blazor.Shared
                     isImporting = false;
                     fileCount++;
                 }
-                messageHub.Publish(Status.ImportComplete);
+                messageHub.Publish(Status.Success);
             }
             catch (Exception ex)
             {
@@ -71,10 +71,10 @@ namespace BreatheXs.Blazor.Shared
         {
             switch (importStatus.Status)
             {
-                case Status.ImportComplete:
+                case Status.Success:
                     toastService.ShowSuccess($"{filename} imported");
                     break;
-                case Status.ImportDuplicate:
+                case Status.Duplicate:
                     toastService.ShowWarning($"{filename} has already been imported");
                     break;
                 case Status.Error:

@@ -147,44 +147,44 @@ public class SelectDevicesAndAveragePeriod : ComponentBase
                 allSensors.AddRange(
                     device.Sensors.FindAll(x => x.SensorName.Contains(
                         Jalmebex.Particulates.Extensions.EnumExtensions.GetDisplayName(
-                            AirXsComms.Enums.AlarmConfig.RcsGCube))));
+                            AirXsComms.Enums.AlarmConfig.RcsFifteenMinutes))));
                 allSensors.AddRange(
                     device.Sensors.FindAll(x => x.SensorName.Contains(
                         Jalmebex.Particulates.Extensions.EnumExtensions.GetDisplayName(
-                            AirXsComms.Enums.AlarmConfig.PM10))));
+                            AirXsComms.Enums.AlarmConfig.RcsOneHour))));
                 allSensors.AddRange(
                     device.Sensors.FindAll(x => x.SensorName.Contains(
                         Jalmebex.Particulates.Extensions.EnumExtensions.GetDisplayName(
-                            AirXsComms.Enums.AlarmConfig.PM2_5))));
+                            AirXsComms.Enums.AlarmConfig.RcsFourHour))));
                 allSensors.AddRange(
                     device.Sensors.FindAll(x => x.SensorName.Contains(
                         Jalmebex.Particulates.Extensions.EnumExtensions.GetDisplayName(
-                            AirXsComms.Enums.AlarmConfig.PM1))));
+                            AirXsComms.Enums.AlarmConfig.RcsEightHour))));
                 allSensors.AddRange(
                     device.Sensors.FindAll(x => x.SensorName.Contains(
                         Jalmebex.Particulates.Extensions.EnumExtensions.GetDisplayName(
-                            AirXsComms.Enums.AlarmConfig.TEMPF))));
+                            AirXsComms.Enums.AlarmConfig.RcsTwelveHour))));
 
                 allSensors.AddRange(
                     device.Sensors.FindAll(x => x.SensorName.Contains(
                         Jalmebex.Particulates.Extensions.EnumExtensions.GetDisplayName(
-                            AirXsComms.Enums.AlarmConfigV122.RcsGCube))));
+                            AirXsComms.Enums.AlarmConfigV122.RcsLive))));
                 allSensors.AddRange(
                     device.Sensors.FindAll(x => x.SensorName.Contains(
                         Jalmebex.Particulates.Extensions.EnumExtensions.GetDisplayName(
-                            AirXsComms.Enums.AlarmConfigV122.PM10))));
+                            AirXsComms.Enums.AlarmConfigV122.RcsFifteenMinutes))));
                 allSensors.AddRange(
                     device.Sensors.FindAll(x => x.SensorName.Contains(
                         Jalmebex.Particulates.Extensions.EnumExtensions.GetDisplayName(
-                            AirXsComms.Enums.AlarmConfigV122.PM2_5))));
+                            AirXsComms.Enums.AlarmConfigV122.RcsOneHour))));
                 allSensors.AddRange(
                     device.Sensors.FindAll(x => x.SensorName.Contains(
                         Jalmebex.Particulates.Extensions.EnumExtensions.GetDisplayName(
-                            AirXsComms.Enums.AlarmConfigV122.PM1))));
+                            AirXsComms.Enums.AlarmConfigV122.RcsFourHour))));
                 allSensors.AddRange(
                     device.Sensors.FindAll(x => x.SensorName.Contains(
                         Jalmebex.Particulates.Extensions.EnumExtensions.GetDisplayName(
-                            AirXsComms.Enums.AlarmConfigV122.TEMPF))));
+                            AirXsComms.Enums.AlarmConfigV122.RcsEightHour))));
             }
 
             _allSensors = allSensors.Distinct().Select(x => x.SensorName).ToList();

@@ -57,7 +57,7 @@ public class AirXsSettingsV100 : IModbusSettings<AirXsSettingsV100>
 
     public AirXsSettingsV100()
     {
-        ByteOrder = ByteOrder.CDAB;
+        ByteOrder = ByteOrder.LittleEndianBytesSwapped;
         ParticleDensity = 1.92F;
         AlarmAThreshold = 0;
         AlarmAChannel = AlarmConfig.RcsFifteenMinutes;

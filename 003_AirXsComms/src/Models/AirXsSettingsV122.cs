@@ -57,7 +57,7 @@ public class AirXsSettingsV122 : IModbusSettings<AirXsSettingsV122>
 
     public AirXsSettingsV122()
     {
-        ByteOrder = ByteOrder.CDAB;
+        ByteOrder = ByteOrder.LittleEndianBytesSwapped;
         ParticleDensity = 1.92F;
         AlarmAThreshold = 0;
         AlarmAChannel = AlarmConfigV122.RcsFifteenMinutes;

@@ -46,9 +46,9 @@ public class AirXsSensorAlarmService(IFormulaService formulaService, ILogger<Air
                 foreach (var sensorAlarm in sensorAlarms)
                 {
                     sensorAlarm.SerNo = serialNumber;
-                    sensorAlarm.Enabled = GetAlarmEnabled(Convert.ToUInt16(snetStevensSettings[sensorAlarm.EnabledAddress], new CultureInfo("en-US")));
-                    sensorAlarm.SensorName = GetSensorName(Convert.ToUInt16(snetStevensSettings[sensorAlarm.SensorAddress], new CultureInfo("en-US")), firmwareVersion);
-                    sensorAlarm.Setpoint = Convert.ToDouble(snetStevensSettings[sensorAlarm.SetpointAddress], new CultureInfo("en-US"));
+                    sensorAlarm.Enabled = GetAlarmEnabled(Convert.ToUInt16(snetStevensSettings[(int)sensorAlarm.EnabledAddress], new CultureInfo("en-US")));
+                    sensorAlarm.SensorName = GetSensorName(Convert.ToUInt16(snetStevensSettings[(int)sensorAlarm.SensorAddress], new CultureInfo("en-US")), firmwareVersion);
+                    sensorAlarm.Setpoint = Convert.ToDouble(snetStevensSettings[(int)sensorAlarm.SetpointAddress], new CultureInfo("en-US"));
                 }
             }
 
@@ -86,9 +86,9 @@ public class AirXsSensorAlarmService(IFormulaService formulaService, ILogger<Air
                 foreach (ISensorAlarm sensorAlarm in sensorAlarms)
                 {
                     sensorAlarm.SerNo = serialNumber;
-                    sensorAlarm.Enabled = GetAlarmEnabled(data[sensorAlarm.EnabledAddress]);
-                    sensorAlarm.SensorName = GetSensorName(data[sensorAlarm.SensorAddress], firmwareVersion);
-                    sensorAlarm.Setpoint = _formulaService.ConvertModbusToDouble(data, sensorAlarm.SetpointAddress, byteOrder);
+                    sensorAlarm.Enabled = GetAlarmEnabled(data[(int)sensorAlarm.EnabledAddress]);
+                    sensorAlarm.SensorName = GetSensorName(data[(int)sensorAlarm.SensorAddress], firmwareVersion);
+                    sensorAlarm.Setpoint = _formulaService.ConvertModbusToDouble(data, (int)sensorAlarm.SetpointAddress, byteOrder);
                 }
             }
 
@@ -148,45 +148,45 @@ public class AirXsSensorAlarmService(IFormulaService formulaService, ILogger<Air
                 CollectionsMarshal.SetCount(list, length);
                 Span<ISensorAlarm> span = CollectionsMarshal.AsSpan(list);
                 int index = 0;
-                span[index] = new SensorAlarm(1, 0, 0, 0, 1, 2, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 0, 0, 0, 1, 2, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 0, 0, 3, 4, 5, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 0, 0, 3, 4, 5, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 0, 1, 0, 1, 2, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 0, 1, 0, 1, 2, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 0, 1, 3, 4, 5, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 0, 1, 3, 4, 5, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 1, 0, 0, 1, 2, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 1, 0, 0, 1, 2, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 1, 0, 3, 4, 5, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 1, 0, 3, 4, 5, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 1, 1, 0, 1, 2, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 1, 1, 0, 1, 2, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 1, 1, 3, 4, 5, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 1, 1, 3, 4, 5, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 1, 2, 0, 1, 2, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 1, 2, 0, 1, 2, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 1, 2, 3, 4, 5, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 1, 2, 3, 4, 5, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 1, 3, 0, 1, 2, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 1, 3, 0, 1, 2, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 1, 3, 3, 4, 5, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 1, 3, 3, 4, 5, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 2, 0, 0, 1, 2, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 2, 0, 0, 1, 2, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 2, 0, 3, 4, 5, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 2, 0, 3, 4, 5, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 2, 1, 0, 1, 2, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 2, 1, 0, 1, 2, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 2, 1, 3, 4, 5, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 2, 1, 3, 4, 5, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 2, 2, 0, 1, 2, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 2, 2, 0, 1, 2, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 2, 2, 3, 4, 5, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 2, 2, 3, 4, 5, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 2, 3, 0, 1, 2, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 2, 3, 0, 1, 2, Units.ug);
                 index++;
-                span[index] = new SensorAlarm(1, 2, 3, 3, 4, 5, Units.ugPerM3);
+                span[index] = new SensorAlarm(1, 2, 3, 3, 4, 5, Units.ug);
 
                 return list;
         }
@@ -212,45 +212,45 @@ public class AirXsSensorAlarmService(IFormulaService formulaService, ILogger<Air
             CollectionsMarshal.SetCount(list, length);
             Span<ISensorAlarm> span = CollectionsMarshal.AsSpan(list);
             int index = 0;
-            span[index] = new SensorAlarm(1, 0, 0, 6, 5, 3,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 0, 0, 6, 5, 3,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 0, 0, 11, 10, 8,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 0, 0, 11, 10, 8,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 0, 1, 6, 5, 3,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 0, 1, 6, 5, 3,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 0, 1, 11, 10, 8,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 0, 1, 11, 10, 8,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 1, 0, 6, 5, 3,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 1, 0, 6, 5, 3,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 1, 0, 11, 10, 8,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 1, 0, 11, 10, 8,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 1, 1, 6, 5, 3,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 1, 1, 6, 5, 3,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 1, 1, 11, 10, 8,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 1, 1, 11, 10, 8,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 1, 2, 6, 5, 3,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 1, 2, 6, 5, 3,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 1, 2, 11, 10, 8, Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 1, 2, 11, 10, 8, Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 1, 3, 6, 5, 3, Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 1, 3, 6, 5, 3, Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 1, 3, 11, 10, 8,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 1, 3, 11, 10, 8,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 2, 0, 6, 5, 3,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 2, 0, 6, 5, 3,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 2, 0, 11, 10, 8,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 2, 0, 11, 10, 8,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 2, 1, 6, 5, 3, Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 2, 1, 6, 5, 3, Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 2, 1, 11, 10, 8, Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 2, 1, 11, 10, 8, Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 2, 2, 6, 5, 3,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 2, 2, 6, 5, 3,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 2, 2, 11, 10, 8,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 2, 2, 11, 10, 8,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 2, 3, 6, 5, 3,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 2, 3, 6, 5, 3,Units.ug);
             index++;
-            span[index] = new SensorAlarm(1, 2, 3, 11, 10, 8,Units.ugPerM3);
+            span[index] = new SensorAlarm(1, 2, 3, 11, 10, 8,Units.ug);
 
             return list;
         }

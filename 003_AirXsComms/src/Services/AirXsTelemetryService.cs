@@ -130,7 +130,7 @@ internal class AirXsTelemetryService : IAirXsTelemetryService
                 }
                 else
                 {
-                    int column = sensor.Address;
+                    int column = (int)sensor.Address;
 
                     // As long as there's data and it's not empty, add the sensor reading.
                     if (data.Length > column && data[column] != string.Empty)
@@ -181,7 +181,7 @@ internal class AirXsTelemetryService : IAirXsTelemetryService
                 }
                 else
                 {
-                    int column = sensor.Address;
+                    int column = (int)sensor.Address;
 
                     // As long as there's data, add the sensor reading.
                     if (data.Length > column)
@@ -242,7 +242,7 @@ internal class AirXsTelemetryService : IAirXsTelemetryService
             // Gather the required info from the sub sensor generation, bind and check for missing readings.
             foreach (ISubSensor subSensor in sensor.SubSensors)
             {
-                int column = subSensor.Address;
+                int column = (int)subSensor.Address;
 
                 // Bind the reading, otherwise throw.
                 if (csvData.Length > column && csvData[column] != string.Empty)
@@ -284,7 +284,7 @@ internal class AirXsTelemetryService : IAirXsTelemetryService
             // Gather the required info from the sub sensor generation, bind and check for missing readings.
             foreach (var subSensor in sensor.SubSensors)
             {
-                int column = subSensor.Address;
+                int column = (int)subSensor.Address;
 
                 // Bind the reading, otherwise throw.
                 if (modbusData.Length > column)

@@ -8,6 +8,31 @@ namespace Jalmebex.Particulates.Models;
 public class CsvVersion : ICsvVersion
 {
     /// <summary>
+    ///     Constructor
+    /// </summary>
+    /// <param name="majorVersion">Version Major</param>
+    /// <param name="minorVersion">Version Minor</param>
+    /// <param name="patchVersion">Version Patch</param>
+    /// <param name="minimumRows">Minimum rows</param>
+    /// <param name="telemetryRow">Telemetry start row</param>
+    /// <param name="alarmRow">Alarm start row</param>
+    /// <param name="alarmEndRow">Alarm end row</param>
+    /// <param name="settingsRow">Settings start row</param>
+    /// <param name="settingsEndRow">Settings end row</param>
+    public CsvVersion(int majorVersion, int minorVersion, int patchVersion, int minimumRows, int telemetryRow, int alarmRow, int alarmEndRow, int settingsRow, int settingsEndRow)
+    {
+        MajorVersion = majorVersion;
+        MinorVersion = minorVersion;
+        PatchVersion = patchVersion;
+        MinimumRows = minimumRows;
+        TelemetryRow = telemetryRow;
+        AlarmRow = alarmRow;
+        AlarmEndRow = alarmEndRow;
+        SettingsRow = settingsRow;
+        SettingsEndRow = settingsEndRow;
+    }
+
+    /// <summary>
     ///     Version Major
     /// </summary>
     public int MajorVersion { get; }

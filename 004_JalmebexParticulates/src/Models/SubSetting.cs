@@ -7,6 +7,14 @@ namespace Jalmebex.Particulates.Models;
 
 public class SubSetting : ISubSetting
 {
+    public SubSetting(string name, object address, object value, string formula)
+    {
+        Name = name;
+        Address = address;
+        Value = value;
+        Formula = formula;
+    }
+
     public string Name { get; set; }
     public object Address { get; set; }
     public string Formula { get; set; }

@@ -15,7 +15,7 @@ namespace BreatheXs.Core.Interfaces;
 /// interface can be stored; the discriminator written by Device then picks the subclass.
 /// </summary>
 [BsonSerializer(typeof(ImpliedImplementationInterfaceSerializer<IDevice, BreatheXs.Core.Models.Device>))]
-public interface IDevice : IId, ISerialNumber, IName, ILocation, IComms, ISelected, IMapMarker
+public partial interface IDevice : IId, ISerialNumber, IName, ILocation, IComms, ISelected, IMapMarker
 {
     Jalmebex.Particulates.Enums.Models Model { get; set; }
     List<ISensor> Sensors { get; set; }

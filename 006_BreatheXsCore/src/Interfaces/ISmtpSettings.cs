@@ -5,7 +5,7 @@ using Jalmebex.Particulates.Interfaces;
 
 namespace BreatheXs.Core.Interfaces;
 
-public interface ISmtpSettings : IId
+public partial interface ISmtpSettings : IId
 {
     string SmtpServer { get; set; }
     string Username { get; set; }

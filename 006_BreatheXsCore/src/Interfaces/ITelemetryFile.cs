@@ -6,7 +6,7 @@ using Jalmebex.Particulates.Interfaces;
 
 namespace BreatheXs.Core.Interfaces;
 
-public interface ITelemetryFile : IId, IName, ISerialNumber, ISelected, ITimestamp
+public partial interface ITelemetryFile : IId, IName, ISerialNumber, ISelected, ITimestamp
 {
     string Filename { get; set; }
     List<ISensorAlarm> SensorAlarms { get; set; }

@@ -23,9 +23,9 @@ public class AirXsDevice : Device
     public AirXsDevice(string serialNumber)
     {
         SerNo = serialNumber;
-        Name = Jalmebex.Particulates.Enums.Models.AirXs.GetDisplayName() + " " + serialNumber;
-        Model = Jalmebex.Particulates.Enums.Models.AirXs;
-        DeviceFeatures = [Jalmebex.Particulates.Enums.DeviceFeatures.SdCard];
+        Name = Jalmebex.Particulates.Enums.Models.AirXS.GetDisplayName() + " " + serialNumber;
+        Model = Jalmebex.Particulates.Enums.Models.AirXS;
+        DeviceFeatures = [Jalmebex.Particulates.Enums.DeviceFeatures.ImportFile];
         Image = "/img/airxsicon.png";
         Longitude = 0;
         Latitude = 0;

@@ -32,7 +32,7 @@ public abstract class Device : IDevice
         Name = $"{Jalmebex.Particulates.Enums.Models.Unknown} {SerNo}";
         Model = Jalmebex.Particulates.Enums.Models.Unknown;
         Location = "N/A";
-        Protocol = CommsProtocol.Unknown;
+        Protocol = CommsProtocol.Offline;
         ComPort = string.Empty;
         // ComPort stays empty until a port is chosen; baud rate and parity already hold usable
         // serial defaults.
@@ -59,7 +59,7 @@ public abstract class Device : IDevice
         Sensors = [];
         SensorAlarms = [];
         LiveAlarms = [];
-        ByteOrder = ByteOrder.Normal;
+        ByteOrder = ByteOrder.BigEndian;
         // Copies the two zero coordinates into a new array, latitude first; the array is not
         // linked to the properties, so changing them later leaves LatLng unchanged unless it is
         // reassigned.
@@ -116,4 +116,7 @@ public abstract class Device : IDevice
     public ByteOrder ByteOrder { get; set; }
     public IFirmwareVersion FirmwareVersion { get; set; }
     public double[] LatLng { get; set; }
+    public bool IsActive { get; set; }
+    public string Description { get; set; }
+    public string Manifest { get; set; }
 }

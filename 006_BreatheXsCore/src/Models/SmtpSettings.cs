@@ -23,4 +23,7 @@ public class SmtpSettings : ISmtpSettings
     public string Password { get; set; }
     public int Port { get; set; }
     public string SendEmailAddress { get; set; }
+    public string ToAddress { get; set; }
+    public bool RequiresAuth { get; set; }
+    public bool UseSsl { get; set; }
 }

@@ -7,7 +7,7 @@ using Jalmebex.Particulates.Interfaces;
 
 namespace BreatheXs.Core.Models;
 
-public class TelemetryFile : ITelemetryFile
+public partial class TelemetryFile : ITelemetryFile
 {
     public TelemetryFile(string serialNumber, string name, DateTime startTimestamp, DateTime endTimestamp,
         string filename, List<ISensorAlarm> sensorAlarms)

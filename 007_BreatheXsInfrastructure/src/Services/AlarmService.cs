@@ -1,5 +1,4 @@
 using BreatheXs.Core.Interfaces;
-using BreatheXs.Core.IO;
 using BreatheXs.Core.Repositories;
 using BreatheXs.Core.Services;
 using BreatheXs.Infrastructure.Interfaces;
@@ -8,11 +7,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Jalmebex.Particulates.Dtos;
 using Jalmebex.Particulates.Enums;
 using Jalmebex.Particulates.Models;
-using Jalmebex.Particulates.Regulations;
-using static Jalmebex.Particulates.Enums.Enums;
 
 namespace BreatheXs.Infrastructure.Services
 {

@@ -115,7 +115,7 @@ public sealed class ChartService : IChartService
                 ConnectGaps = false,
                 Mode = GetModeFlag(chartType),
                 HoverText = string.Empty,
-                HoverTemplate = $"<i>Device</i>: {device.Name}<br><i>TWA</i>: {sensor.SensorName}<br><i>Reading</i>: %{{y:2f}}{Units.MicrogramsPerCubicMetre.GetDisplayName()}<br><i>Timestamp</i>: %{{x}}<extra></extra>",
+                HoverTemplate = $"<i>Device</i>: {device.Name}<br><i>TWA</i>: {sensor.SensorName}<br><i>Reading</i>: %{{y:2f}}{Units.ug.GetDisplayName()}<br><i>Timestamp</i>: %{{x}}<extra></extra>",
             };
 
             // If we need to swap Axis
@@ -241,7 +241,7 @@ public sealed class ChartService : IChartService
     private static ModeFlag GetModeFlag(ChartType chartType)
     {
         var mode = ModeFlag.Lines | ModeFlag.Markers;
-        if (chartType == ChartType.MarkersOnly)
+        if (chartType == ChartType.Scatter)
         {
             mode = ModeFlag.Markers;
         }
@@ -386,13 +386,13 @@ public sealed class ChartService : IChartService
                     new() {
                         Title = new Plotly.Blazor.LayoutLib.YAxisLib.Title
                         {
-                            Text = Units.Particles.GetDisplayName(),
+                            Text = Units.particlesPerLitre.GetDisplayName(),
                         },
                     },
                     new() {
                         Title = new Plotly.Blazor.LayoutLib.YAxisLib.Title
                         {
-                            Text = Units.MicrogramsPerCubicMetre.GetDisplayName(),
+                            Text = Units.ug.GetDisplayName(),
                         },
                         Overlaying = "y",
                         Side = SideEnum.Right
@@ -459,7 +459,7 @@ public sealed class ChartService : IChartService
             }
 
             // Notify the live chart that new data has been added
-            _messageHub.Publish(Publish.ChartUpdated);
+            _messageHub.Publish(Publish.LiveData);
         }
         catch (Exception e)
         {

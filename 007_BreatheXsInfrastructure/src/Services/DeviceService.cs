@@ -164,7 +164,7 @@ public class DeviceService : IDeviceService
 
             return new AirXsDevice(serialNumber)
             {
-                Sensors = [.. _airXsComms.GetModbusSensors(firmwareVersion)]
+                Sensors = [.. _airXsComms.GetModbusSensors(firmwareVersion, ByteOrder.BigEndian)]
             };
         }
         catch (Exception ex)
@@ -258,7 +258,7 @@ public class DeviceService : IDeviceService
 
             if (await _telemetryFileService.CheckExistsAsync(filename, serialNumber))
             {
-               return new ImportStatus(Status.InvalidData, filename);
+               return new ImportStatus(Status.Duplicate, filename);
             }
 
             await SaveAsync(Create(serialNumber, firmwareVersion));

@@ -64,7 +64,7 @@ namespace BreatheXs.Infrastructure.Services
 
                 SmtpSettings settings = (SmtpSettings)EncryptEmailSettings(smtpSettings);
 
-                return await _genericRepository.UpdateAsync(settings, x => x.Id == smtpSettings.Id);
+                return await _genericRepository.UpdateAsync<ISmtpSettings>(settings, x => x.Id == smtpSettings.Id);
             }
             catch (Exception ex)
             {
