@@ -64,7 +64,7 @@ namespace BreatheXs.Infrastructure.Services
 
                 SmtpSettings settings = (SmtpSettings)EncryptEmailSettings(smtpSettings);
 
-                return await _genericRepository.UpdateAsync<ISmtpSettings>(settings, x => x.Id == smtpSettings.Id);
+                return await _genericRepository.UpdateAsync(settings, x => x.Id == smtpSettings.Id);
             }
             catch (Exception ex)
             {
@@ -77,7 +77,7 @@ namespace BreatheXs.Infrastructure.Services
         {
             try
             {
-                return (await _genericRepository.CountAllAsync<ISmtpSettings>()) >= 1;
+                return (await _genericRepository.CountAllAsync<SmtpSettings>()) >= 1;
             }
             catch(Exception ex)
             {
@@ -89,7 +89,7 @@ namespace BreatheXs.Infrastructure.Services
         {
             try
             {
-                ISmtpSettings settings = new List<ISmtpSettings>(await _genericRepository.GetAllAsync<ISmtpSettings>()).FirstOrDefault();
+                ISmtpSettings settings = new List<ISmtpSettings>(await _genericRepository.GetAllAsync<SmtpSettings>()).FirstOrDefault();
                 if (settings != null)
                     DecryptEmailSettings(settings);
 
@@ -117,7 +117,7 @@ namespace BreatheXs.Infrastructure.Services
                 };
 
                 EncryptEmailSettings(settings);
-                await _genericRepository.SaveAsync(settings);
+                await _genericRepository.SaveAsync((SmtpSettings)settings);
 
                 return await LoadSettingsAsync();
             }
