@@ -1,4 +1,5 @@
 using Blazored.Modal;
+using BreatheXs.Blazor.Pages;
 using BreatheXs.Blazor.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

@@ -60,7 +60,7 @@ namespace BreatheXs.Blazor.Pages
             {
                 new()
                 {
-                    Title = new Title
+                    Title = new Plotly.Blazor.LayoutLib.YAxisLib.Title
                     {
                         Text = Jalmebex.Particulates.Enums.Units.ug
                         .GetDisplayName()
