@@ -26,6 +26,7 @@ public sealed class ServicesFixture : IDisposable
     {
         // MultiPlatform takes its folders from LocalApplicationData once, on first use.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
+        Directory.CreateDirectory(DataHome);
 
         BsonSerializer.RegisterSerializer(new GuidSerializer(MongoDB.Bson.GuidRepresentation.CSharpLegacy));
         BsonSerializer.RegisterSerializer(new ObjectSerializer(type =>

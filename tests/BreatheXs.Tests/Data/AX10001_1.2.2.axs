@@ -1,0 +1,11 @@
+Serial,AX10001
+Firmware,1.2.2.0
+Density,1.92
+Alarm A Mode,Alarm A Channel,Alarm A Threshold,Alarm B Mode,Alarm B Channel,Alarm B Threshold
+3,1,0.1,1,2,0.05
+Date,Time,RCS (1min),RCS (15min),RCS (1hr),RCS (4hr),RCS (8hr)
+2024-03-05T10:00:00Z,10:00:00,0.04,0.05,0.06,NYA,NYA
+2024-03-05T10:15:00Z,10:15:00,0.11,0.08,0.06,0.05,NYA
+2024-03-05T10:30:00Z,10:30:00,0.16,0.12,0.07,0.06,NYA
+2024-03-05T10:45:00Z,10:45:00,0.13,0.14,0.09,0.07,0.06
+2024-03-05T11:00:00Z,11:00:00,0.03,0.07,0.09,0.07,0.06

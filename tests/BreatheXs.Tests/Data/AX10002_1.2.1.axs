@@ -1,0 +1,10 @@
+Serial,AX10002
+Firmware,1.2.1.0
+Density,1.65
+Alarm A Mode,Alarm A Channel,Alarm A Threshold,Alarm B Mode,Alarm B Channel,Alarm B Threshold
+2,0,0.08,3,1,0.2
+Date,Time,RCS (1min),RCS (15min),RCS (1hr),RCS (4hr),RCS (8hr)
+2024-03-06T08:00:00Z,08:00:00,0.05,0.04,NYA,NYA,NYA
+2024-03-06T08:01:00Z,08:01:00,0.09,0.05,NYA,NYA,NYA
+2024-03-06T08:02:00Z,08:02:00,0.06,0.05,NYA,NYA,NYA
+2024-03-06T08:03:00Z,08:03:00,0.1,0.06,NYA,NYA,NYA
