@@ -124,6 +124,7 @@ public partial class DataAnalysis
             if (this.showAlarmAnnotations)
             {
                 this.DisplayAlarmAnnotations();
+                await this.RefreshChartAsync();
             }
 
             this.loading.Close();
