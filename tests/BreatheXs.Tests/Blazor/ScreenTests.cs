@@ -130,6 +130,7 @@ public sealed class ScreenTests : IDisposable
         cut.Find($"#{label.GetAttribute("for")}").Change(true);
         cut.Find("#startDate").Change("2024-03-05T00:00:00");
         cut.Find("#endDate").Change("2024-03-06T00:00:00");
+        cut.Find("#showAlarms").Change(true);
         cut.FindAll("a.dropdown-item").Single(a => a.TextContent.Contains("View Chart")).Click();
 
         cut.WaitForAssertion(() =>
@@ -138,5 +139,8 @@ public sealed class ScreenTests : IDisposable
             Assert.Equal("1", cut.Find("#alarms-tab .badge").TextContent.Trim());
         }, TimeSpan.FromSeconds(10));
         Assert.Contains(cut.FindComponent<PlotlyChart>().Instance.Data, t => t is Plotly.Blazor.Traces.Scatter s && s.Name!.Contains(serial));
+        // The alarm annotation reaches the drawn chart.
+        cut.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations["react"],
+            react => System.Text.Json.JsonSerializer.Serialize(react.Arguments[2]).Contains("\"Alarm\"")), TimeSpan.FromSeconds(10));
     }
 }
