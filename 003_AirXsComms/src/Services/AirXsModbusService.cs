@@ -24,8 +24,8 @@ namespace AirXsComms.Services
         private const int ByteOrderRegisterCount = 1;
         private const int FirmwareVersionStartRegister = 1;
         private const int FirmwareVersionRegisterCount = 3;
-        private const int SerialNumberStartRegister = 4;
-        private const int SerialNumberRegisterCount = 3;
+        private const int SerialNumberStartRegister = 0;
+        private const int SerialNumberRegisterCount = 9;
 
         public AirXsModbusService(IModbusService modbusService, ILogger<AirXsModbusService> logger)
         {

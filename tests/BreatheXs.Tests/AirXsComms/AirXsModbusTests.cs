@@ -51,12 +51,13 @@ public class AirXsModbusTests(AirXsDevicesFixture fixture) : IClassFixture<AirXs
     private readonly IAirXsComms _airXs = fixture.Services.GetRequiredService<IAirXsComms>();
 
     [Fact]
-    public async Task ReadsByteOrderAndFirmwareVersionButNotOfAnOfflineDevice()
+    public async Task ReadsByteOrderFirmwareVersionAndSerialNumberButNotOfAnOfflineDevice()
     {
         Assert.Equal(ByteOrder.LittleEndianBytesSwapped, await _airXs.GetByteOrderAsync(fixture.V122));
         Assert.Equal(ByteOrder.BigEndian, await _airXs.GetByteOrderAsync(fixture.V100));
         Assert.Equal<IFirmwareVersion>(new FirmwareVersion(1, 2, 2), await _airXs.GetModbusFirmwareVersionAsync(fixture.V122));
         Assert.Equal<IFirmwareVersion>(new FirmwareVersion(1, 2, 1), await _airXs.GetModbusFirmwareVersionAsync(fixture.V100));
+        Assert.Equal("AX12345", await _airXs.GetModbusSerialNumberAsync(fixture.V122));
         await Assert.ThrowsAsync<Exception>(() => _airXs.GetByteOrderAsync(fixture.Offline));
     }
 
