@@ -63,6 +63,25 @@ public sealed class ScreenTests : IDisposable
     }
 
     [Fact]
+    public async Task Alarms_ListsAStoredAlarm_WithItsDevice()
+    {
+        string serial = DatabaseServicesTests.NewSerial("AL");
+        var start = new DateTime(1990, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+        Assert.True(await Get<IAlarmService>().SaveAsync(new Jalmebex.Particulates.Models.Alarm
+        {
+            SerNo = serial, SensorName = "RCS 15 Min", Reading = 2.5, Unit = Units.ug, Timestamp = start, EndTime = start.AddMinutes(15),
+        }));
+        var cut = ctx.Render<Alarms>();
+        // The oldest alarm comes first once the Start Timestamp column is sorted.
+        cut.WaitForState(() => cut.FindAll("tbody tr").Count > 0, TimeSpan.FromSeconds(10));
+        cut.FindAll("th").Single(th => th.TextContent.Contains("Start Timestamp")).Click();
+
+        var cells = cut.Find("tbody tr").QuerySelectorAll("td").Select(td => td.TextContent.Trim()).ToArray();
+        Assert.Equal(new[] { serial, "RCS 15 Min", "2.5", "ug", start.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"),
+            start.AddMinutes(15).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss") }, cells);
+    }
+
+    [Fact]
     public async Task AddNewDevice_RefusesShortSerial_ThenSavesAValidOne_AndCloses()
     {
         string valid = DatabaseServicesTests.NewSerial("AD"), tooShort = valid[..6];
