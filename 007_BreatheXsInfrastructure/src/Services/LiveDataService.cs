@@ -18,6 +18,7 @@ namespace BreatheXs.Infrastructure.Services
         private readonly IAlarmService _alarmService;
         private readonly IProcessSensorAlarmService _processSensorAlarmService;
         private readonly IAppSettingsService _appSettingsService;
+        private readonly IEmailService _emailService;
         private readonly IMessageHub _messageHub;
         private readonly ILogger<LiveDataService> _logger;
 
@@ -29,13 +30,14 @@ namespace BreatheXs.Infrastructure.Services
         private List<string> _debugData;
 
         #endregion
-        public LiveDataService(IAirXsComms airXsComms, ITelemetryService telemetryService, IAlarmService alarmService, IProcessSensorAlarmService processSensorAlarmService, IMessageHub messageHub, IAppSettingsService appSettingsService, ILogger<LiveDataService> logger)
+        public LiveDataService(IAirXsComms airXsComms, ITelemetryService telemetryService, IAlarmService alarmService, IProcessSensorAlarmService processSensorAlarmService, IMessageHub messageHub, IAppSettingsService appSettingsService, IEmailService emailService, ILogger<LiveDataService> logger)
         {
             _airXsComms = airXsComms;
             _telemetryService = telemetryService;
             _alarmService = alarmService;
             _processSensorAlarmService = processSensorAlarmService;
             _appSettingsService = appSettingsService;
+            _emailService = emailService;
             _messageHub = messageHub;
             _logger = logger;
 
@@ -173,6 +175,9 @@ namespace BreatheXs.Infrastructure.Services
                         {
                             _logger.LogInformation("Saving {Count} new alarms", alarms.Item1.Count);
                             await _alarmService.SaveAsync(alarms.Item1);
+                            if (device.EmailAlerts)
+                                foreach (var alarm in alarms.Item1)
+                                    await _emailService.SendMessageAsync(new List<string> { device.EmailAddress }, $"Alarm: {device.Name} ({device.SerNo}) {alarm.SensorName}", _emailService.CreateAlarmHtml(alarm, device));
                         }
 
 

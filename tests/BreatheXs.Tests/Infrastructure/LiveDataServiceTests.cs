@@ -18,12 +18,20 @@ public class LiveDataServiceTests(ServicesFixture fixture)
     private T Get<T>() where T : notnull => fixture.Services.GetRequiredService<T>();
 
     [Fact]
-    public async Task StartStop_WithLogData_StoresTelemetry_SavesOneAlarmEndedOnStop_AndFeedsTheChart()
+    public async Task StartStop_WithLogData_StoresTelemetry_SavesOneAlarmEndedOnStop_MailsTheTickedDevice_AndFeedsTheChart()
     {
-        string serial = DatabaseServicesTests.NewSerial("LV");
+        string serial = DatabaseServicesTests.NewSerial("LV"), unticked = DatabaseServicesTests.NewSerial("LU");
         // Alarm A (holding registers 3-4) is on RCS 15 min, enabled; alarm B is set well above the reading.
         using var monitor = new StubProcess("AirXsDevice", port =>
             $"--port {port} --serial {serial} --firmware 1.2.2 --alarm-a 1.0 --alarm-b 100 --rcs15 2.5");
+        using var secondMonitor = new StubProcess("AirXsDevice", port =>
+            $"--port {port} --serial {unticked} --firmware 1.2.2 --alarm-a 1.0 --alarm-b 100 --rcs15 2.5");
+        using var sink = new SmtpSink();
+        var smtp = Get<ISmtpService>();
+        var smtpSettings = await smtp.GetAsync();
+        (smtpSettings.SmtpServer, smtpSettings.Port, smtpSettings.SendEmailAddress, smtpSettings.RequiresAuth, smtpSettings.UseSsl) =
+            ("127.0.0.1", sink.Port, "monitor@example.org", false, false);
+        await smtp.SaveAsync(smtpSettings);
         var appSettings = Get<IAppSettingsService>();
         var settings = appSettings.Get();
         int interval = settings.LoggingInterval;
@@ -39,7 +47,10 @@ public class LiveDataServiceTests(ServicesFixture fixture)
             device.Protocol = CommsProtocol.Ethernet;
             device.IP = "127.0.0.1";
             device.Port = monitor.Port;
-            List<IDevice> devices = [device];
+            (device.EmailAlerts, device.EmailAddress) = (true, "site@example.org");
+            IDevice second = Get<IDeviceService>().Create(unticked, new FirmwareVersion(1, 2, 2));
+            (second.Protocol, second.IP, second.Port) = (CommsProtocol.Ethernet, "127.0.0.1", secondMonitor.Port);
+            List<IDevice> devices = [device, second];
             List<ISensor> sensors = device.Sensors.FindAll(s => s.SensorName.Contains("RCS (15min)"));
             var chart = Get<IChartService>();
             chart.GenerateLiveChart(devices, sensors);
@@ -55,11 +66,17 @@ public class LiveDataServiceTests(ServicesFixture fixture)
             var logged = await Get<ITelemetryService>().GetBetweenDatesAsync(serial, started, DateTime.UtcNow.AddSeconds(5));
             Assert.True(logged.Count >= 3, $"{logged.Count} readings logged");
             Assert.All(logged, t => Assert.Equal(2.5, t.SensorReadings["RCS (15min)"]));
-            Assert.Equal(2.5, Convert.ToDouble(chart.LiveChartSeries.Single().Y[^1]));
+            Assert.Equal(2.5, Convert.ToDouble(chart.LiveChartSeries.First().Y[^1]));
 
             var alarm = Assert.Single(await Get<IAlarmService>().GetAsync(serial));
             Assert.Equal(("RCS (15min)", 1.0, 2.5), (alarm.SensorName, alarm.Setpoint, alarm.Reading));
             Assert.True(alarm.EndTime >= stopping, $"alarm ended {alarm.EndTime:O}, stop at {stopping:O}");
+            // Each device raised one alarm; only the one with Send Email Alerts ticked mailed it.
+            Assert.Single(await Get<IAlarmService>().GetAsync(unticked));
+            var mail = Assert.Single(sink.Messages);
+            Assert.Equal(["site@example.org"], mail.To);
+            Assert.Contains(serial, mail.Data);
+            Assert.Contains("<td>Setpoint</td><td>1</td></tr><tr><td>Reading</td><td>2.5</td>", mail.Data);
         }
         finally
         {
