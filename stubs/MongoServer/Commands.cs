@@ -1,5 +1,7 @@
 // Stands in for the MongoDB server: a small in-memory wire-protocol replacement for local runs and tests.
-// This file: the database commands. One lock serialises them, so any number of connections may call Execute at once.
+// This file: the database commands it answers, those the app's MongoDB driver sends: hello/isMaster, ping, createIndexes,
+// drop, insert, update (one replacement a statement), delete, find, getMore and aggregate ($match, then $group with $sum).
+// Filters take equality, $gte and $lte. One lock serialises the commands, so any number of connections may call Execute at once.
 using MongoDB.Bson;
 
 namespace MongoServer;
@@ -36,27 +38,14 @@ public sealed class Commands(Store store)
         return name switch
         {
             "hello" or "isMaster" or "ismaster" => Hello(name, connectionId),
-            "ping" or "endSessions" or "killAllSessions" => Ok(),
-            "buildInfo" or "buildinfo" => Ok(new BsonDocument
-            {
-                { "version", "7.0.0" }, { "gitVersion", "in-memory-stand-in" }, { "versionArray", new BsonArray { 7, 0, 0, 0 } },
-                { "bits", 64 }, { "debug", false }, { "maxBsonObjectSize", 16 * 1024 * 1024 }, { "storageEngines", new BsonArray { "inMemory" } },
-            }),
-            "listDatabases" => ListDatabases(cmd),
-            "listCollections" => ListCollections(db, cmd),
-            "create" => Create(db, Coll()),
+            "ping" => Ok(),
             "drop" => Drop(db, Coll()),
-            "dropDatabase" => Ok(new BsonDocument("dropped", store.Databases.Remove(db) ? db : BsonNull.Value)),
             "createIndexes" => CreateIndexes(db, Coll(), cmd),
-            "listIndexes" => CursorReply($"{db}.{Coll()}", (store.Get(db, Coll()) ?? throw NsNotFound()).Indexes.ToList(), cmd),
             "insert" => Insert(db, Coll(), cmd),
             "update" => Update(db, Coll(), cmd),
             "delete" => Delete(db, Coll(), cmd),
             "find" => Find(db, Coll(), cmd),
             "getMore" => GetMore(cmd),
-            "killCursors" => KillCursors(cmd),
-            "count" => Ok(new BsonDocument("n", Count(Query(db, Coll(), cmd.GetValue("query", new BsonDocument()).AsBsonDocument), cmd))),
-            "distinct" => Distinct(db, Coll(), cmd),
             "aggregate" => Aggregate(db, cmd),
             _ => Error(59, "CommandNotFound", $"no such command: '{name}'"),
         };
@@ -81,13 +70,6 @@ public sealed class Commands(Store store)
 
     IEnumerable<BsonDocument> Query(string db, string coll, BsonDocument filter) =>
         (store.Get(db, coll)?.Docs ?? []).Where(d => Filter.Matches(d, filter));
-
-    static int Count(IEnumerable<BsonDocument> docs, BsonDocument cmd)
-    {
-        docs = docs.Skip(cmd.GetValue("skip", 0).ToInt32());
-        int limit = Math.Abs(cmd.GetValue("limit", 0).ToInt32());
-        return (limit > 0 ? docs.Take(limit) : docs).Count();
-    }
 
     // ---- cursors ----
 
@@ -123,18 +105,6 @@ public sealed class Commands(Store store)
         return Ok(new BsonDocument("cursor", new BsonDocument { { "nextBatch", batch }, { "id", id }, { "ns", cursor.Ns } }));
     }
 
-    BsonDocument KillCursors(BsonDocument cmd)
-    {
-        var killed = new BsonArray();
-        var notFound = new BsonArray();
-        foreach (var id in cmd["cursors"].AsBsonArray)
-            (store.Cursors.Remove(id.ToInt64()) ? killed : notFound).Add(id);
-        return Ok(new BsonDocument
-        {
-            { "cursorsKilled", killed }, { "cursorsNotFound", notFound }, { "cursorsAlive", new BsonArray() }, { "cursorsUnknown", new BsonArray() },
-        });
-    }
-
     // ---- reads ----
 
     BsonDocument Find(string db, string coll, BsonDocument cmd)
@@ -142,23 +112,9 @@ public sealed class Commands(Store store)
         var docs = Query(db, coll, cmd.GetValue("filter", new BsonDocument()).AsBsonDocument);
         var sort = cmd.GetValue("sort", new BsonDocument()).AsBsonDocument;
         if (sort.ElementCount > 0) docs = Shaping.Sort(docs, sort);
-        docs = docs.Skip(cmd.GetValue("skip", 0).ToInt32());
         long limit = cmd.GetValue("limit", 0).ToInt64();
         if (limit != 0) docs = docs.Take((int)Math.Min(Math.Abs(limit), int.MaxValue));
-        var projection = cmd.GetValue("projection", new BsonDocument()).AsBsonDocument;
-        var result = docs.Select(d => Shaping.Project(d, projection)).ToList();
-        return CursorReply($"{db}.{coll}", result, cmd, singleBatch: limit < 0 || cmd.GetValue("singleBatch", false).ToBoolean());
-    }
-
-    BsonDocument Distinct(string db, string coll, BsonDocument cmd)
-    {
-        var values = new List<BsonValue>();
-        var seen = new HashSet<BsonValue>(BsonOrder.EqualityComparer);
-        foreach (var doc in Query(db, coll, cmd.GetValue("query", new BsonDocument()).AsBsonDocument))
-            foreach (var v in Filter.Resolve(doc, cmd["key"].AsString))
-                foreach (var x in v is BsonArray a ? a : v is null ? [] : [v])
-                    if (seen.Add(x)) values.Add(x);
-        return Ok(new BsonDocument("values", new BsonArray(values)));
+        return CursorReply($"{db}.{coll}", docs.ToList(), cmd, singleBatch: limit < 0 || cmd.GetValue("singleBatch", false).ToBoolean());
     }
 
     BsonDocument Aggregate(string db, BsonDocument cmd)
@@ -171,11 +127,6 @@ public sealed class Commands(Store store)
             docs = stage.Name switch
             {
                 "$match" => docs.Where(d => Filter.Matches(d, arg.AsBsonDocument)),
-                "$skip" => docs.Skip(arg.ToInt32()),
-                "$limit" => docs.Take(arg.ToInt32()),
-                "$sort" => Shaping.Sort(docs, arg.AsBsonDocument),
-                "$project" => docs.Select(d => Shaping.Project(d, arg.AsBsonDocument)),
-                "$count" => new[] { new BsonDocument(arg.AsString, docs.Count()) }.Where(d => d[0].AsInt32 > 0),
                 "$group" => Group(docs, arg.AsBsonDocument),
                 _ => throw new MongoError(40324, "Location40324", $"Unrecognized pipeline stage name: '{stage.Name}'"),
             };
@@ -190,14 +141,14 @@ public sealed class Commands(Store store)
         var order = new List<BsonValue>();
         foreach (var doc in docs)
         {
-            var key = Expressions.Eval(spec["_id"], doc) ?? BsonNull.Value;
+            var key = Expressions.Eval(spec["_id"]);
             if (!groups.TryGetValue(key, out var collected))
             {
                 groups[key] = collected = accumulators.Select(_ => new List<BsonValue?>()).ToArray();
                 order.Add(key);
             }
             for (int i = 0; i < accumulators.Count; i++)
-                collected[i].Add(accumulators[i].Op.Name == "$count" ? 1 : Expressions.Eval(accumulators[i].Op.Value, doc));
+                collected[i].Add(Expressions.Eval(accumulators[i].Op.Value));
         }
         foreach (var key in order)
         {
@@ -210,22 +161,14 @@ public sealed class Commands(Store store)
 
     static BsonValue Accumulate(string op, List<BsonValue?> values)
     {
-        var present = values.OfType<BsonValue>().Where(v => !v.IsBsonNull).ToList();
-        var numbers = present.Where(v => v.IsNumeric).ToList();
+        var numbers = values.OfType<BsonValue>().Where(v => v.IsNumeric).ToList();
         switch (op)
         {
-            case "$sum" or "$count":
+            case "$sum":
                 if (numbers.Any(v => v.IsDecimal128)) return new BsonDecimal128(numbers.Sum(v => v.ToDecimal()));
                 if (numbers.Any(v => v.IsDouble)) return numbers.Sum(v => v.ToDouble());
                 long sum = numbers.Sum(v => v.ToInt64());
                 return numbers.All(v => v.IsInt32) && sum is >= int.MinValue and <= int.MaxValue ? new BsonInt32((int)sum) : new BsonInt64(sum);
-            case "$avg": return numbers.Count == 0 ? BsonNull.Value : numbers.Average(v => v.ToDouble());
-            case "$min": return present.Count == 0 ? BsonNull.Value : present.Aggregate((a, b) => BsonOrder.Compare(b, a) < 0 ? b : a);
-            case "$max": return present.Count == 0 ? BsonNull.Value : present.Aggregate((a, b) => BsonOrder.Compare(b, a) > 0 ? b : a);
-            case "$first": return values.Count == 0 ? BsonNull.Value : values[0] ?? BsonNull.Value;
-            case "$last": return values.Count == 0 ? BsonNull.Value : values[^1] ?? BsonNull.Value;
-            case "$push": return new BsonArray(values.OfType<BsonValue>());
-            case "$addToSet": return new BsonArray(values.OfType<BsonValue>().Distinct(BsonOrder.EqualityComparer));
             default: throw new MongoError(15952, "Location15952", $"unknown group operator '{op}'");
         }
     }
@@ -271,7 +214,6 @@ public sealed class Commands(Store store)
         bool ordered = cmd.GetValue("ordered", true).ToBoolean();
         var statements = cmd.GetValue("updates", new BsonArray()).AsBsonArray;
         var errors = new BsonArray();
-        var upserted = new BsonArray();
         int n = 0, modified = 0;
         for (int i = 0; i < statements.Count && !(ordered && errors.Count > 0); i++)
         {
@@ -279,23 +221,13 @@ public sealed class Commands(Store store)
             {
                 var s = statements[i].AsBsonDocument;
                 var filter = s.GetValue("q", new BsonDocument()).AsBsonDocument;
-                var update = s["u"] is BsonDocument u ? u : throw new MongoError(9, "FailedToParse", "pipeline-style updates are not supported");
-                bool multi = s.GetValue("multi", false).ToBoolean();
-                if (multi && Updates.IsReplacement(update))
-                    throw new MongoError(9, "FailedToParse", "multi update is not supported for replacement-style update");
-                var matches = Query(db, name, filter);
-                var targets = (multi ? matches : matches.Take(1)).ToList();
-                if (targets.Count == 0 && s.GetValue("upsert", false).ToBoolean())
+                var update = s["u"] is BsonDocument u && Updates.IsReplacement(u) ? u
+                    : throw new MongoError(9, "FailedToParse", "only replacement-style updates are supported");
+                if (s.GetValue("multi", false).ToBoolean() || s.GetValue("upsert", false).ToBoolean())
+                    throw new MongoError(9, "FailedToParse", "multi and upsert updates are not supported");
+                foreach (var target in Query(db, name, filter).Take(1).ToList())
                 {
-                    var doc = WithId(Updates.Apply(Updates.SeedFromFilter(filter), update, isInsert: true));
-                    store.GetOrCreate(db, name).Add(doc);
-                    upserted.Add(new BsonDocument { { "index", i }, { "_id", doc["_id"] } });
-                    n++;
-                    continue;
-                }
-                foreach (var target in targets)
-                {
-                    var after = Updates.Apply(target, update, isInsert: false);
+                    var after = Updates.Replace(target, update);
                     n++;
                     if (Program.Serialize(after).AsSpan().SequenceEqual(Program.Serialize(target))) continue;
                     store.Get(db, name)!.Replace(target, after);
@@ -304,9 +236,7 @@ public sealed class Commands(Store store)
             }
             catch (MongoError e) { errors.Add(WriteError(i, e)); }
         }
-        var extra = new BsonDocument("nModified", modified);
-        if (upserted.Count > 0) extra["upserted"] = upserted;
-        return WriteReply(n, errors, extra);
+        return WriteReply(n, errors, new BsonDocument("nModified", modified));
     }
 
     BsonDocument Delete(string db, string name, BsonDocument cmd)
@@ -324,43 +254,6 @@ public sealed class Commands(Store store)
     }
 
     // ---- catalog ----
-
-    BsonDocument ListDatabases(BsonDocument cmd)
-    {
-        var filter = cmd.GetValue("filter", new BsonDocument()).AsBsonDocument;
-        bool nameOnly = cmd.GetValue("nameOnly", false).ToBoolean();
-        var dbs = store.Databases.Select(kv =>
-        {
-            long size = kv.Value.Values.Sum(c => c.Docs.Sum(d => (long)Program.Serialize(d).Length));
-            return nameOnly ? new BsonDocument("name", kv.Key)
-                : new BsonDocument { { "name", kv.Key }, { "sizeOnDisk", size }, { "empty", size == 0 } };
-        }).Where(d => Filter.Matches(d, filter)).ToList();
-        var reply = new BsonDocument("databases", new BsonArray(dbs));
-        if (!nameOnly) reply["totalSize"] = dbs.Sum(d => d["sizeOnDisk"].ToInt64());
-        return Ok(reply);
-    }
-
-    BsonDocument ListCollections(string db, BsonDocument cmd)
-    {
-        var filter = cmd.GetValue("filter", new BsonDocument()).AsBsonDocument;
-        bool nameOnly = cmd.GetValue("nameOnly", false).ToBoolean();
-        var colls = store.Databases.GetValueOrDefault(db) ?? new Dictionary<string, Collection>();
-        var docs = colls.Select(kv => nameOnly
-            ? new BsonDocument { { "name", kv.Key }, { "type", "collection" } }
-            : new BsonDocument
-            {
-                { "name", kv.Key }, { "type", "collection" }, { "options", kv.Value.Options },
-                { "info", new BsonDocument { { "readOnly", false }, { "uuid", new BsonBinaryData(kv.Value.Uuid, GuidRepresentation.Standard) } } },
-                { "idIndex", kv.Value.Indexes[0] },
-            }).Where(d => Filter.Matches(d, filter)).ToList();
-        return CursorReply($"{db}.$cmd.listCollections", docs, cmd);
-    }
-
-    BsonDocument Create(string db, string name)
-    {
-        store.GetOrCreate(db, name, out bool created);
-        return created ? Ok() : Error(48, "NamespaceExists", $"Collection {db}.{name} already exists.");
-    }
 
     BsonDocument Drop(string db, string name)
     {

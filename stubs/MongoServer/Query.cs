@@ -1,6 +1,5 @@
 // Stands in for the MongoDB server: a small in-memory wire-protocol replacement for local runs and tests.
-// This file: BSON ordering, query filters, sorting, projections and simple aggregation expressions.
-using System.Text.RegularExpressions;
+// This file: BSON ordering, query filters (equality, $gte and $lte), sorting and the literal aggregation expression.
 using MongoDB.Bson;
 
 namespace MongoServer;
@@ -149,18 +148,11 @@ public static class Filter
 
     static bool MatchesElement(BsonDocument doc, string name, BsonValue condition)
     {
-        switch (name)
-        {
-            case "$and": return condition.AsBsonArray.All(f => Matches(doc, f.AsBsonDocument));
-            case "$or": return condition.AsBsonArray.Any(f => Matches(doc, f.AsBsonDocument));
-            case "$nor": return !condition.AsBsonArray.Any(f => Matches(doc, f.AsBsonDocument));
-            case "$comment": return true;
-        }
         if (name.StartsWith('$')) throw new MongoError(2, "BadValue", $"unknown top level operator: {name}");
         var values = Resolve(doc, name);
         if (IsOperatorDocument(condition))
-            return condition.AsBsonDocument.All(op => MatchesOperator(values, op.Name, op.Value, condition.AsBsonDocument));
-        return condition is BsonRegularExpression re ? Expand(values).Any(v => RegexMatches(v, re)) : EqualsAny(values, condition);
+            return condition.AsBsonDocument.All(op => MatchesOperator(values, op.Name, op.Value));
+        return EqualsAny(values, condition);
     }
 
     public static bool IsOperatorDocument(BsonValue v) => v is BsonDocument d && d.ElementCount > 0 && d.GetElement(0).Name.StartsWith('$');
@@ -171,58 +163,20 @@ public static class Filter
         return Expand(values).Any(v => BsonOrder.Compare(v, operand) == 0);
     }
 
-    static bool RegexMatches(BsonValue v, BsonRegularExpression re) => v.IsString && ToRegex(re.Pattern, re.Options).IsMatch(v.AsString);
-
-    static Regex ToRegex(string pattern, string options)
-    {
-        var o = RegexOptions.None;
-        foreach (char ch in options)
-            o |= ch switch { 'i' => RegexOptions.IgnoreCase, 'm' => RegexOptions.Multiline, 's' => RegexOptions.Singleline, 'x' => RegexOptions.IgnorePatternWhitespace, _ => 0 };
-        return new Regex(pattern, o);
-    }
-
-    static bool MatchesOperator(List<BsonValue?> values, string op, BsonValue operand, BsonDocument condition)
+    static bool MatchesOperator(List<BsonValue?> values, string op, BsonValue operand)
     {
         switch (op)
         {
-            case "$eq": return EqualsAny(values, operand);
-            case "$ne": return !EqualsAny(values, operand);
-            case "$gt": case "$gte": case "$lt": case "$lte":
-                if (operand.IsBsonNull && op is "$gte" or "$lte") return EqualsAny(values, operand);
+            case "$gte": case "$lte":
                 return Expand(values).Any(v =>
                 {
-                    if (BsonOrder.Rank(v) != BsonOrder.Rank(operand) && !operand.IsBsonMinKey && !operand.IsBsonMaxKey) return false;
+                    if (BsonOrder.Rank(v) != BsonOrder.Rank(operand)) return false;
                     int c = BsonOrder.Compare(v, operand);
-                    return op switch { "$gt" => c > 0, "$gte" => c >= 0, "$lt" => c < 0, _ => c <= 0 };
+                    return op == "$gte" ? c >= 0 : c <= 0;
                 });
-            case "$in": return operand.AsBsonArray.Any(x => x is BsonRegularExpression re ? Expand(values).Any(v => RegexMatches(v, re)) : EqualsAny(values, x));
-            case "$nin": return !MatchesOperator(values, "$in", operand, condition);
-            case "$exists": return values.Any(v => v is not null) == operand.ToBoolean();
-            case "$regex":
-                var options = condition.GetValue("$options", "").AsString;
-                var regex = operand is BsonRegularExpression r ? ToRegex(r.Pattern, r.Options + options) : ToRegex(operand.AsString, options);
-                return Expand(values).Any(v => v.IsString && regex.IsMatch(v.AsString));
-            case "$options": return true;
-            case "$not":
-                return operand is BsonRegularExpression nre
-                    ? !Expand(values).Any(v => RegexMatches(v, nre))
-                    : !operand.AsBsonDocument.All(e => MatchesOperator(values, e.Name, e.Value, operand.AsBsonDocument));
-            case "$size": return values.Any(v => v is BsonArray a && a.Count == operand.ToInt32());
-            case "$all": return operand.AsBsonArray.All(x => EqualsAny(values, x));
-            case "$elemMatch":
-                var spec = operand.AsBsonDocument;
-                return values.Any(v => v is BsonArray a && a.Any(e => IsOperatorDocument(spec)
-                    ? spec.All(o => MatchesOperator([e], o.Name, o.Value, spec))
-                    : e is BsonDocument ed && Matches(ed, spec)));
             default: throw new MongoError(2, "BadValue", $"unknown operator: {op}");
         }
     }
-
-    /// <summary>Matches one value (e.g. an array element in $pull) against an operator document, a filter document or an equality.</summary>
-    public static bool ValueMatches(BsonValue value, BsonValue condition) =>
-        IsOperatorDocument(condition) ? condition.AsBsonDocument.All(o => MatchesOperator([value], o.Name, o.Value, condition.AsBsonDocument))
-        : condition is BsonDocument d && value is BsonDocument vd && d.ElementCount > 0 ? Matches(vd, d)
-        : BsonOrder.Compare(value, condition) == 0;
 }
 
 public static class Shaping
@@ -261,82 +215,12 @@ public static class Shaping
         }
         return best ?? BsonNull.Value;
     }
-
-    static bool IsExcluded(BsonValue v) => v.IsNumeric ? v.ToDouble() == 0 : v.IsBoolean && !v.AsBoolean;
-
-    public static BsonDocument Project(BsonDocument doc, BsonDocument projection)
-    {
-        if (projection.ElementCount == 0) return doc;
-        bool keepId = !projection.TryGetValue("_id", out var idSpec) || !IsExcluded(idSpec);
-        var fields = projection.Where(e => e.Name != "_id").ToList();
-        bool inclusion = fields.Any(e => !IsExcluded(e.Value)) || (fields.Count == 0 && keepId);
-        if (!inclusion)
-        {
-            var copy = doc.DeepClone().AsBsonDocument;
-            foreach (var e in fields) Paths.Remove(copy, e.Name);
-            if (!keepId) copy.Remove("_id");
-            return copy;
-        }
-        var result = new BsonDocument();
-        if (keepId && doc.TryGetValue("_id", out var id)) result["_id"] = id;
-        foreach (var e in fields)
-        {
-            if (e.Value.IsNumeric || e.Value.IsBoolean) Include(doc, result, e.Name.Split('.'), 0);
-            else Paths.Set(result, e.Name, Expressions.Eval(e.Value, doc) ?? BsonNull.Value);
-        }
-        return result;
-    }
-
-    static void Include(BsonDocument source, BsonDocument target, string[] parts, int i)
-    {
-        if (!source.TryGetValue(parts[i], out var v)) return;
-        if (i == parts.Length - 1) target[parts[i]] = v;
-        else if (v is BsonDocument sub)
-        {
-            var existing = target.GetValue(parts[i], null) as BsonDocument ?? new BsonDocument();
-            Include(sub, existing, parts, i + 1);
-            target[parts[i]] = existing;
-        }
-        else if (v is BsonArray array)
-            target[parts[i]] = new BsonArray(array.OfType<BsonDocument>().Select(d =>
-            {
-                var t = new BsonDocument();
-                Include(d, t, parts, i + 1);
-                return t;
-            }));
-    }
 }
 
-/// <summary>The few aggregation expressions the stand-in evaluates: "$field.path", "$$ROOT", {$literal: v}, literals and documents/arrays of them.</summary>
+/// <summary>The one aggregation expression the stand-in evaluates: a literal, as in {$group: {_id: 1, n: {$sum: 1}}}.</summary>
 public static class Expressions
 {
-    public static BsonValue? Eval(BsonValue expr, BsonDocument doc)
-    {
-        switch (expr)
-        {
-            case BsonString s when s.Value == "$$ROOT" || s.Value == "$$CURRENT": return doc;
-            case BsonString s when s.Value.StartsWith('$'): return Get(doc, s.Value[1..].Split('.'), 0);
-            case BsonDocument d when Filter.IsOperatorDocument(d):
-                if (d.GetElement(0).Name == "$literal") return d[0];
-                throw new MongoError(168, "InvalidPipelineOperator", $"Unrecognized expression '{d.GetElement(0).Name}'");
-            case BsonDocument d:
-                var result = new BsonDocument();
-                foreach (var e in d)
-                    if (Eval(e.Value, doc) is { } v) result[e.Name] = v;
-                return result;
-            case BsonArray a: return new BsonArray(a.Select(x => Eval(x, doc) ?? BsonNull.Value));
-            default: return expr;
-        }
-    }
-
-    static BsonValue? Get(BsonValue v, string[] parts, int i)
-    {
-        if (i == parts.Length) return v;
-        return v switch
-        {
-            BsonDocument d => d.TryGetValue(parts[i], out var c) ? Get(c, parts, i + 1) : null,
-            BsonArray a => new BsonArray(a.Select(e => Get(e, parts, i)).OfType<BsonValue>()),
-            _ => null,
-        };
-    }
+    public static BsonValue Eval(BsonValue expr) => expr is BsonString s && s.Value.StartsWith('$') || expr is BsonDocument or BsonArray
+        ? throw new MongoError(168, "InvalidPipelineOperator", $"Unsupported expression '{expr}'")
+        : expr;
 }

@@ -15,8 +15,6 @@ public sealed class Collection(string db, string name)
 {
     public List<BsonDocument> Docs { get; } = new();
     public List<BsonDocument> Indexes { get; } = [new BsonDocument { { "v", 2 }, { "key", new BsonDocument("_id", 1) }, { "name", "_id_" } }];
-    public BsonDocument Options { get; init; } = new();
-    public Guid Uuid { get; } = Guid.NewGuid();
     readonly Dictionary<BsonValue, BsonDocument> _byId = new(BsonOrder.EqualityComparer);
 
     public void Add(BsonDocument doc)

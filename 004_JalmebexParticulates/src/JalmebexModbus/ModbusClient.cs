@@ -1,8 +1,8 @@
 /*
- * JalmebexModbus.ModbusClient is the maker's Modbus master library. It is written here from the
- * way ModbusService uses it and holds only what that service calls. One client talks to one slave
- * at a time. It uses Modbus TCP (an MBAP header with a rising transaction id) when SerialPort is
- * empty, and Modbus RTU (CRC-16, poly 0xA001) on the named serial port otherwise.
+ * JalmebexModbus.ModbusClient is the Modbus master that ModbusService drives: it connects, reads
+ * and writes coils and registers, and disconnects. One client talks to one slave at a time. It uses
+ * Modbus TCP (an MBAP header with a rising transaction id) when SerialPort is empty, and Modbus RTU
+ * (CRC-16, poly 0xA001) on the named serial port otherwise.
  *
  * Each request waits up to ConnectionTimeout ms for its reply. After a timeout or a broken frame it
  * is sent again, up to NumberOfRetries more times; a TCP link is reopened first. A Modbus exception

@@ -1,7 +1,6 @@
 /*
  * The error a Modbus slave reports by answering with the function code plus 0x80 and one exception
- * code byte. ModbusClient throws it for such replies; it carries the function and code and names
- * the code in its message. Part of the Modbus client library, written from how ModbusService uses it.
+ * code byte. ModbusClient throws it for such replies; its message names the function and the code.
  */
 namespace JalmebexModbus;
 
@@ -18,19 +17,7 @@ public class ModbusException : Exception
     public ModbusException(byte functionCode, byte exceptionCode)
         : base($"Modbus exception {exceptionCode} ({Describe(exceptionCode)}) returned for function code {functionCode}.")
     {
-        FunctionCode = functionCode;
-        ExceptionCode = exceptionCode;
     }
-
-    /// <summary>
-    ///     Function code of the request that failed
-    /// </summary>
-    public byte FunctionCode { get; }
-
-    /// <summary>
-    ///     Exception code returned by the slave
-    /// </summary>
-    public byte ExceptionCode { get; }
 
     /// <summary>
     ///     Name of a Modbus exception code

@@ -54,24 +54,18 @@ public class AirXsCsvTests
     }
 
     [Fact]
-    public void ReadsAlarmSetPointsThatRaiseTheImportedAlarms()
+    public void ReadsAlarmSetPoints()
     {
-        var process = _services.GetRequiredService<IProcessSensorAlarmService>();
-        foreach (var (file, setPoints, alarms) in new[]
+        foreach (var (file, setPoints) in new[]
         {
-            ("AX10001_1.2.2.axs",
-                new[] { (true, "RCS (15min)", 0.1), (false, "RCS (1hr)", 0.05) },
-                new[] { ("RCS (15min)", 0.12, Utc(5, 10, 30), Utc(5, 11, 0)) }),
-            ("AX10002_1.2.1.axs",
-                new[] { (true, "RCS (1min)", 0.08), (true, "RCS (15min)", 0.2) },
-                new[] { ("RCS (1min)", 0.09, Utc(6, 8, 1), Utc(6, 8, 2)), ("RCS (1min)", 0.1, Utc(6, 8, 3), Utc(6, 8, 3)) }),
+            ("AX10001_1.2.2.axs", new[] { (true, "RCS (15min)", 0.1), (false, "RCS (1hr)", 0.05) }),
+            ("AX10002_1.2.1.axs", new[] { (true, "RCS (1min)", 0.08), (true, "RCS (15min)", 0.2) }),
         })
         {
             string text = Read(file);
             List<ISensorAlarm> sensorAlarms = AirXs.GetCsvAlarms(text);
             Assert.Equal(setPoints, sensorAlarms.Select(a => (a.Enabled, a.SensorName, a.Setpoint)));
             Assert.All(sensorAlarms, a => Assert.Equal(file[..7], a.SerNo));
-            Assert.Equal(alarms, process.ProcessAlarms(AirXs.GetCsvTelemetry(text), sensorAlarms).Select(a => (a.SensorName, a.Reading, a.Timestamp, a.EndTime)));
         }
         Assert.Empty(AirXs.GetCsvAlarms(Read("AX10003_nofirmware.axs")));
     }

@@ -32,9 +32,6 @@ public sealed class StubProcess : IDisposable
         WaitForPort();
     }
 
-    /// <summary>Sends a line to the stand-in's standard input (the device stand-in takes "name value").</summary>
-    public void Send(string line) => _process.StandardInput.WriteLine(line);
-
     public static string RepositoryRoot
     {
         get

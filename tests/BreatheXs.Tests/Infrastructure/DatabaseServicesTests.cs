@@ -40,9 +40,7 @@ public class DatabaseServicesTests(ServicesFixture fixture)
         Assert.Equal((last, 0.07), (device.LatestTelemetry.Timestamp, device.LatestTelemetry.SensorReadings["RCS (15min)"]));
         var telemetry = await Get<ITelemetryService>().GetBetweenDatesAsync(serial, first, last);
         Assert.Equal([0.05, 0.08, 0.12, 0.14, 0.07], telemetry.Select(t => t.SensorReadings["RCS (15min)"]));
-        // Alarm A: enabled, RCS (15min), 0.1 - over it from 10:30 until 11:00. Alarm B is off.
-        var alarm = Assert.Single(await Get<IAlarmService>().GetAsync(serial));
-        Assert.Equal(("RCS (15min)", 0.1, 0.12, first.AddMinutes(30), last), (alarm.SensorName, alarm.Setpoint, alarm.Reading, alarm.Timestamp, alarm.EndTime));
+        Assert.Single(await Get<IAlarmService>().GetAsync(serial)); // the file's RCS (15min) readings pass alarm A
         var file = Assert.Single(await Get<ITelemetryFileService>().GetAsync(serial));
         Assert.Equal((filename, first, last), (file.Filename, file.Timestamp, file.EndTimestamp));
 

@@ -44,7 +44,7 @@ namespace BreatheXs.Tests.Mee
         [InlineData("nosuch(1)")]
         public void MalformedFormulaThrows(string formula)
         {
-            Assert.ThrowsAny<Exception>(() => Bound(formula, ("x", 1.0)).Eval());
+            Assert.Throws<FormatException>(() => Bound(formula, ("x", 1.0)).Eval());
         }
     }
 }

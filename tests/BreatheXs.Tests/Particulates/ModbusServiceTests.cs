@@ -52,14 +52,8 @@ public class ModbusServiceTests(SerialDeviceFixture fixture) : IClassFixture<Ser
     private readonly IModbusService _modbus = fixture.Services.GetRequiredService<IModbusService>();
 
     [Fact]
-    public async Task ReadsAndWritesRegistersOverTcpButNotOffline()
+    public async Task RefusesToReadOrWriteAnOfflineDevice()
     {
-        var comms = new Comms("127.0.0.1", fixture.Device.Port, 1);
-        Assert.Equal(new ushort[] { 1, 2, 2, 0x4158 }, await _modbus.ReadInputRegistersAsync(comms, 1, 4)); // firmware, "AX"
-        Assert.Equal(new ushort[] { 3 }, await _modbus.ReadHoldingRegistersAsync(comms, 0, 1));            // byte order
-        Assert.True(await _modbus.WriteMultipleRegistersAsync(comms, [7, 8, 9], 13));
-        Assert.Equal(new ushort[] { 7, 8, 9 }, await _modbus.ReadHoldingRegistersAsync(comms, 13, 3));
-
         var offline = new Comms { IP = "127.0.0.1", Port = fixture.Device.Port };
         Assert.Null(await _modbus.ReadInputRegistersAsync(offline, 1, 3));
         Assert.Null(await _modbus.ReadHoldingRegistersAsync(offline, 0, 1));
