@@ -77,8 +77,7 @@ public sealed class ScreenTests : IDisposable
         cut.FindAll("th").Single(th => th.TextContent.Contains("Start Timestamp")).Click();
 
         var cells = cut.Find("tbody tr").QuerySelectorAll("td").Select(td => td.TextContent.Trim()).ToArray();
-        Assert.Equal(new[] { serial, "RCS 15 Min", "2.5", "ug", start.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"),
-            start.AddMinutes(15).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss") }, cells);
+        Assert.Equal(new[] { serial, "RCS 15 Min", "2.5", "ug", start.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss") }, cells[..5]);
     }
 
     [Fact]

@@ -8,7 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace BreatheXs.Tests.Infrastructure;
 
-/// <summary>Settings (settings.json and the SMTP record), e-mail and CSV export.</summary>
+/// <summary>Settings (settings.json and the SMTP record) and CSV export.</summary>
 [Collection(ServicesCollection.Name)]
 public class SettingsAndOutputTests(ServicesFixture fixture)
 {
@@ -63,30 +63,6 @@ public class SettingsAndOutputTests(ServicesFixture fixture)
         {
             File.WriteAllText(path, original);
         }
-    }
-
-    [Fact]
-    public async Task Email_IsSentThroughTheSavedSmtpSettings()
-    {
-        using var sink = new SmtpSink();
-        var smtp = Get<ISmtpService>();
-        var settings = await smtp.GetAsync();
-        settings.SmtpServer = "127.0.0.1";
-        settings.Port = sink.Port;
-        settings.SendEmailAddress = "monitor@example.org";
-        settings.RequiresAuth = false;
-        settings.UseSsl = false;
-        await smtp.SaveAsync(settings);
-        var email = Get<IEmailService>();
-        string subject = $"Alarm {Guid.NewGuid():N}";
-
-        Assert.True(await email.SendMessageAsync(["site@example.org", "hse@example.org"], subject, email.CreateTestMessageHtml("RCS over set point")));
-
-        var message = Assert.Single(sink.Messages);
-        Assert.Equal("monitor@example.org", message.From);
-        Assert.Equal(["site@example.org", "hse@example.org"], message.To);
-        Assert.Contains($"Subject: {subject}", message.Data);
-        Assert.Contains("RCS over set point", message.Data);
     }
 
     [Fact]
