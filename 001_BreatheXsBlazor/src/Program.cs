@@ -101,8 +101,10 @@ public class Program
 
                 app.WaitForShutdown();
             }
-
-            app.Run();
+            else
+            {
+                app.Run();
+            }
 
             await Log.CloseAndFlushAsync();
 

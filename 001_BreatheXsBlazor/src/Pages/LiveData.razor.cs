@@ -160,15 +160,22 @@ namespace BreatheXs.Blazor.Pages
 
         private async Task UpdateDisplayAsync(Publish publish)
         {
-            if (publish == Publish.LiveData)
+            try
             {
-                alarms = liveDataService.Alarms;
-                alarmCount = alarms.Count;
-                debugData = liveDataService.DebugData;
+                if (publish == Publish.LiveData)
+                {
+                    alarms = liveDataService.Alarms;
+                    alarmCount = alarms.Count;
+                    debugData = liveDataService.DebugData;
 
-                await chart.React();
+                    await chart.React();
 
-                await InvokeAsync(StateHasChanged);
+                    await InvokeAsync(StateHasChanged);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, nameof(UpdateDisplayAsync));
             }
         }
 

@@ -356,12 +356,20 @@ public class Settings : ComponentBase
         try
         {
             // Save the settings
+            var smtpSaveSucceeded = true;
             if (genericRepository.ConnectToDatabase())
             {
-                var smtpSaveSucceeded = await smtpService.SaveAsync(smtpSettings);
+                smtpSaveSucceeded = await smtpService.SaveAsync(smtpSettings);
             }
 
             appSettingsService.Save(appSettings);
+
+            // Keep the user's edits on screen when the email settings were not saved.
+            if (!smtpSaveSucceeded)
+            {
+                toastService.ShowError("There was an error saving the email settings, please try again.");
+                return;
+            }
 
             await LoadSettingsAsync();
         }

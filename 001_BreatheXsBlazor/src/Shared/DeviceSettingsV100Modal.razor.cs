@@ -192,28 +192,35 @@ namespace BreatheXs.Blazor.Shared
 
         private async Task UploadAsync()
         {
-            if (Settings == null)
+            try
             {
-                throw new Exception(
-                    "Ther was an error uploading the device settings, please check the settings have been entered correctly.");
-            }
+                if (Settings == null)
+                {
+                    throw new Exception(
+                        "Ther was an error uploading the device settings, please check the settings have been entered correctly.");
+                }
 
-            if (Device == null)
-            {
-                throw new Exception(
-                    "Ther was an error uploading the device settings, please check the settings have been entered correctly.");
-            }
+                if (Device == null)
+                {
+                    throw new Exception(
+                        "Ther was an error uploading the device settings, please check the settings have been entered correctly.");
+                }
 
-            var success = await deviceService.UploadSettingsAsync((Jalmebex.Particulates.Interfaces.IComms)Device, Settings);
+                var success = await deviceService.UploadSettingsAsync((Jalmebex.Particulates.Interfaces.IComms)Device, Settings);
 
-            if (success)
-            {
-                toastService.ShowSuccess("The device settings have been sucessfully updated.");
+                if (success)
+                {
+                    toastService.ShowSuccess("The device settings have been sucessfully updated.");
+                }
+                else
+                {
+                    toastService.ShowError(
+                        "There was an error whilst trying to set the device settings, please try again.");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                toastService.ShowError(
-                    "There was an error whilst trying to set the device settings, please try again.");
+                toastService.ShowError($"An error has occurred: {ex.Message}");
             }
         }
         private void Cancel()

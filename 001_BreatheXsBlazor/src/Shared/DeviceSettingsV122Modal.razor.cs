@@ -38,25 +38,32 @@ namespace BreatheXs.Blazor.Shared
 
         private async Task UploadAsync()
         {
-            if (Settings is null)
+            try
             {
-                throw new Exception("Ther was an error uploading the device settings, please check the settings have been entered correctly.");
-            }
+                if (Settings is null)
+                {
+                    throw new Exception("Ther was an error uploading the device settings, please check the settings have been entered correctly.");
+                }
 
-            if (Device is null)
-            {
-                throw new Exception("Ther was an error uploading the device settings, please check the settings have been entered correctly.");
-            }
+                if (Device is null)
+                {
+                    throw new Exception("Ther was an error uploading the device settings, please check the settings have been entered correctly.");
+                }
 
-            var response = await deviceService.UploadSettingsAsync((IComms)Device, Settings);
+                var response = await deviceService.UploadSettingsAsync((IComms)Device, Settings);
 
-            if (response)
-            {
-                toastService.ShowSuccess("The device settings have been sucessfully updated.");
+                if (response)
+                {
+                    toastService.ShowSuccess("The device settings have been sucessfully updated.");
+                }
+                else
+                {
+                    toastService.ShowError("There was an error whilst trying to set the device settings, please try again.");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                toastService.ShowError("There was an error whilst trying to set the device settings, please try again.");
+                toastService.ShowError($"An error has occurred: {ex.Message}");
             }
         }
 

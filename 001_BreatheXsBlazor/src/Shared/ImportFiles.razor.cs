@@ -64,6 +64,9 @@ namespace BreatheXs.Blazor.Shared
             catch (Exception ex)
             {
                 logger.LogError(ex, null);
+                isImporting = false;
+                status = DefaultFileStatus;
+                toastService.ShowError($"An error has occurred: {ex.Message}");
             }
         }
 

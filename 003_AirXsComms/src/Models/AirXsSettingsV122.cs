@@ -117,6 +117,9 @@ public class AirXsSettingsV122 : IModbusSettings<AirXsSettingsV122>
             if (model is null)
                 throw new ArgumentNullException(nameof(model));
 
+            // One clock read, so the date and time registers hold the same moment.
+            DateTime now = DateTime.UtcNow;
+
             List<ushort> registers =
             [
                 (ushort)model.ByteOrder,
@@ -129,12 +132,12 @@ public class AirXsSettingsV122 : IModbusSettings<AirXsSettingsV122>
                 (ushort)model.AlarmBChannel,
                 (ushort)model.AlarmBMode,
                 (ushort)model.AlarmBInvert,
-                (ushort)DateTime.UtcNow.Second,
-                (ushort)DateTime.UtcNow.Minute,
-                (ushort)DateTime.UtcNow.Hour,
-                (ushort)DateTime.UtcNow.Day,
-                (ushort)DateTime.UtcNow.Month,
-                (ushort)(DateTime.UtcNow.Year)
+                (ushort)now.Second,
+                (ushort)now.Minute,
+                (ushort)now.Hour,
+                (ushort)now.Day,
+                (ushort)now.Month,
+                (ushort)(now.Year)
             ];
 
             return registers.ToArray();

@@ -54,7 +54,7 @@ internal class AirXsCsvService : CsvService
         {
             ArgumentNullException.ThrowIfNull(data);
 
-            return data[_firmwareVersionRow].StartsWith(_firmwareHeader) ?
+            return data.Length > _firmwareVersionRow && data[_firmwareVersionRow].StartsWith(_firmwareHeader) ?
                 GetFirmwareVersionWithEdgeCases(data[_firmwareVersionRow].Split(",")[_firmwareVersionColumn], data)
                 : "0.0.0.0";
         }

@@ -244,10 +244,10 @@ internal class AirXsTelemetryService : IAirXsTelemetryService
             {
                 int column = (int)subSensor.Address;
 
-                // Bind the reading, otherwise throw.
+                // Bind the reading (NYA as 0, as for a plain sensor), otherwise throw.
                 if (csvData.Length > column && csvData[column] != string.Empty)
                 {
-                    expression.Bind(subSensor.Name, Convert.ToSingle(csvData[column], new CultureInfo("en-US")));
+                    expression.Bind(subSensor.Name, csvData[column] == "NYA" ? 0f : Convert.ToSingle(csvData[column], new CultureInfo("en-US")));
                 }
                 else
                 {

@@ -4,8 +4,9 @@
  * the one shared client from the comms settings and opens it. The request then runs and is
  * followed by a 100 ms delay. Finally, Disconnect closes the link and Reset clears the address and
  * port fields. Connect turns setup or connection failures into a false result, so the caller gets
- * null or false, while an exception from the request itself is logged and rethrown. Sent and
- * received frames reach the logger through two client events wired in the constructor.
+ * null or false, while an exception from the request itself is logged, the link is closed, and the
+ * exception is rethrown. Sent and received frames reach the logger through two client events wired
+ * in the constructor.
  */
 using System.ComponentModel.DataAnnotations;
 using System.IO.Ports;
@@ -83,6 +84,7 @@ public class ModbusService : IModbusService
         catch (Exception e)
         {
             _logger.LogError(e, "Error getting the Modbus firmware version.");
+            Disconnect();
             throw;
         }
     }
@@ -114,6 +116,7 @@ public class ModbusService : IModbusService
         catch (Exception e)
         {
             _logger.LogError(e, "Error getting the Modbus firmware version.");
+            Disconnect();
             throw;
         }
     }
@@ -146,6 +149,7 @@ public class ModbusService : IModbusService
         catch (Exception e)
         {
             _logger.LogError(e, "Error getting the Modbus firmware version.");
+            Disconnect();
             throw;
         }
     }
@@ -176,6 +180,7 @@ public class ModbusService : IModbusService
         catch (Exception e)
         {
             _logger.LogError(e, "Error getting the Modbus firmware version.");
+            Disconnect();
             throw;
         }
     }
@@ -206,6 +211,7 @@ public class ModbusService : IModbusService
         catch (Exception e)
         {
             _logger.LogError(e, "Error getting the Modbus firmware version.");
+            Disconnect();
             throw;
         }
     }
@@ -236,6 +242,7 @@ public class ModbusService : IModbusService
         catch (Exception e)
         {
             _logger.LogError(e, "Error getting the Modbus firmware version.");
+            Disconnect();
             throw;
         }
     }
@@ -266,6 +273,7 @@ public class ModbusService : IModbusService
         catch (Exception e)
         {
             _logger.LogError(e, "Error getting the Modbus firmware version.");
+            Disconnect();
             throw;
         }
     }

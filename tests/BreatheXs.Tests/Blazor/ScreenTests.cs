@@ -1,6 +1,7 @@
 using Blazored.Modal;
 using Blazored.Modal.Services;
 using Blazored.Toast;
+using Blazored.Toast.Services;
 using BlazorTable;
 using BreatheXs.Blazor.Pages;
 using BreatheXs.Blazor.Shared;
@@ -131,6 +132,19 @@ public sealed class ScreenTests : IDisposable
         }
         Assert.Equal(("alerts@example.org", server, 587, "alerts", "pa55word"),
             (read.SendEmailAddress, read.SmtpServer, read.Port, read.Username, read.Password));
+    }
+
+    [Fact]
+    public void SettingsDialog_UploadWhenTheSettingsDidNotDownload_ShowsAnError()
+    {
+        var shown = new List<ToastLevel>();
+        Get<IToastService>().OnShow += (level, _, _) => shown.Add(level);
+        var cut = ctx.Render<DeviceSettingsV122Modal>();
+        shown.Clear(); // the dialog tells of the failed download as it opens
+
+        cut.Find("button.btn-primary").Click();
+
+        Assert.Equal([ToastLevel.Error], shown);
     }
 
     [Fact]

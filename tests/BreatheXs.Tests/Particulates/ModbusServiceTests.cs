@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO.Ports;
+using System.Net.NetworkInformation;
 using BreatheXs.Tests.Helpers;
 using Jalmebex.Particulates.Interfaces;
 using Jalmebex.Particulates.Models;
@@ -58,6 +59,15 @@ public class ModbusServiceTests(SerialDeviceFixture fixture) : IClassFixture<Ser
         Assert.Null(await _modbus.ReadInputRegistersAsync(offline, 1, 3));
         Assert.Null(await _modbus.ReadHoldingRegistersAsync(offline, 0, 1));
         Assert.False(await _modbus.WriteMultipleRegistersAsync(offline, [1], 13));
+    }
+
+    [Fact]
+    public async Task ClosesTheLinkWhenTheDeviceAnswersWithAnException()
+    {
+        var comms = new Comms("127.0.0.1", fixture.Device.Port, slaveId: 1);
+        await Assert.ThrowsAnyAsync<Exception>(() => _modbus.ReadInputRegistersAsync(comms, 100, 1)); // no such register
+        Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(),
+            c => c.RemoteEndPoint.Port == fixture.Device.Port && c.State == TcpState.Established);
     }
 
     [Fact]
