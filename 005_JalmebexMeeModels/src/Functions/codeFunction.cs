@@ -15,7 +15,7 @@ namespace Jalmebex.Mee.Models.Functions
         }
         public object Execute(Dictionary<string, object> args, ExpressionContext dc)
         {
-            return (decimal)Convert.ToChar(MeeTextService.ToString(args["1"]));
+            return (decimal)MeeTextService.ToString(args["1"])[0];
         }
     }
 }

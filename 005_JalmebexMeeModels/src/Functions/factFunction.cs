@@ -18,7 +18,7 @@ namespace Jalmebex.Mee.Models.Functions
             return CalculateFactorial(decimal.ToInt32(MeeNumberService.ToDecimal(args["1"])));
         }
 
-        private long CalculateFactorial(int n)
+        private decimal CalculateFactorial(int n)
         {
             if (n<0)
             {

@@ -15,7 +15,7 @@ namespace Jalmebex.Mee.Models.Functions
         }
         public object Execute(Dictionary<string, object> args, ExpressionContext dc)
         {
-            return Convert.ToInt32(MeeNumberService.ToDecimal(args["1"]));
+            return decimal.Truncate(MeeNumberService.ToDecimal(args["1"]));
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Jalmebex.Mee.Models.Functions
         }
         public object Execute(Dictionary<string, object> args, ExpressionContext dc)
         {
-            Regex objNotNumberPattern = new Regex("^-?\\d*(\\.\\d+)+$");
+            Regex objNotNumberPattern = new Regex("^-?\\d*\\.?\\d+$");
             return objNotNumberPattern.IsMatch(MeeTextService.ToString(args["1"])) ? true : false;
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Jalmebex.Mee.Interfaces;
 using Jalmebex.Mee.Services;
 
@@ -25,7 +26,9 @@ namespace Jalmebex.Mee.Models.Functions
             }
             else if (!string.IsNullOrEmpty(padString))
             {
-                return stringValue.PadLeft(length, char.Parse(padString));
+                // The pad string is repeated, and cut, to fill up to the length.
+                int padLength = Math.Max(length - stringValue.Length, 0);
+                return string.Concat(Enumerable.Repeat(padString, padLength)).Substring(0, padLength) + stringValue;
             }
             else
             {

@@ -21,7 +21,7 @@ namespace BreatheXs.Core.Models;
 /// The required discriminator records the concrete subclass in each stored document, so loading
 /// through Device or IDevice restores the right derived type.
 /// </summary>
-[BsonKnownTypes(typeof(Device))]
+[BsonKnownTypes(typeof(AirXsDevice))]
 [BsonDiscriminator(Required = true)]
 public abstract class Device : IDevice
 {
@@ -102,7 +102,7 @@ public abstract class Device : IDevice
     /// <summary>
     /// Accepts 0 to 255, the range of one byte.
     /// </summary>
-    [Range(0, 255, ErrorMessage = "The entered Modbus Slave ID setting is incorrect, please enter a value between 0 and {byte.MaxValue}.")]
+    [Range(0, 255, ErrorMessage = "The entered Modbus Slave ID setting is incorrect, please enter a value between 0 and 255.")]
     public int SlaveId { get; set; }
     public bool IsSelected { get; set; }
     public string MapMarkerType { get; set; }

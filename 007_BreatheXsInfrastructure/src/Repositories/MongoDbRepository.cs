@@ -338,7 +338,7 @@ public class MongoDbRepository : IGenericRepository, ITelemetryRepository
             var collection = database.GetCollection<T>(typeof(T).Name);
             var result = await collection.ReplaceOneAsync(predicate, item);
 
-            return result.ModifiedCount > 0;
+            return result.MatchedCount > 0;
         }
         catch (Exception ex)
         {
@@ -376,6 +376,11 @@ public class MongoDbRepository : IGenericRepository, ITelemetryRepository
                         break;
                     }
                 }
+            }
+            // A bulk write takes no empty list: nothing to update modifies nothing.
+            if (bulkList.Count == 0)
+            {
+                return 0;
             }
             var result = await collection!.BulkWriteAsync(bulkList);
 

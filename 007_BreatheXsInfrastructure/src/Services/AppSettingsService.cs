@@ -144,7 +144,7 @@ namespace BreatheXs.Infrastructure.Services
 
 
 		/// <summary>
-		/// Encrypts the value assigned to the ConnectionString property in the IAppSettings interface.
+		/// Returns a copy of the settings whose ConnectionString is encrypted; the given settings are left as they are.
 		/// </summary>
 		/// <param name="appSettings"></param>
 		/// <returns></returns>
@@ -152,8 +152,12 @@ namespace BreatheXs.Infrastructure.Services
 		{
 			try
 			{
-				appSettings.ConnectionString = Encryption.AESEncrypt(appSettings.ConnectionString);
-				return appSettings;
+				return new AppSettings
+				{
+					ConnectionString = Encryption.AESEncrypt(appSettings.ConnectionString),
+					LoggingInterval = appSettings.LoggingInterval,
+					LoggingIntervals = appSettings.LoggingIntervals
+				};
 			}
 			catch (Exception exception)
 			{

@@ -115,7 +115,7 @@ public sealed class ChartService : IChartService
                 ConnectGaps = false,
                 Mode = GetModeFlag(chartType),
                 HoverText = string.Empty,
-                HoverTemplate = $"<i>Device</i>: {device.Name}<br><i>TWA</i>: {sensor.SensorName}<br><i>Reading</i>: %{{y:2f}}{Units.ug.GetDisplayName()}<br><i>Timestamp</i>: %{{x}}<extra></extra>",
+                HoverTemplate = $"<i>Device</i>: {device.Name}<br><i>TWA</i>: {sensor.SensorName}<br><i>Reading</i>: %{{y:.2f}}{Units.ug.GetDisplayName()}<br><i>Timestamp</i>: %{{x}}<extra></extra>",
             };
 
             // If we need to swap Axis
@@ -166,11 +166,11 @@ public sealed class ChartService : IChartService
                         {
                             xAxis.Add(telemetry.Timestamp.ToLocalTime());
                             yAxis.Add(CalculateMeasuredAverage(reading.Value, count));
+                            count++;
                             break;
                         }
                     }
                 }
-                count++;
             }
 
             return new Scatter
@@ -445,10 +445,12 @@ public sealed class ChartService : IChartService
                     {
                         foreach (var sensor in sensors)
                         {
-                            if (series.Name == device.Name + " " + sensor.SensorName)
+                            // A reading missing from the device's latest telemetry leaves its series as it is.
+                            if (series.Name == device.Name + " " + sensor.SensorName
+                                && device.LatestTelemetry!.SensorReadings.TryGetValue(sensor.SensorName, out double reading))
                             {
-                                series.X.Add(device.LatestTelemetry!.Timestamp.ToLocalTime());
-                                series.Y.Add(device.LatestTelemetry.SensorReadings[sensor.SensorName]);
+                                series.X.Add(device.LatestTelemetry.Timestamp.ToLocalTime());
+                                series.Y.Add(reading);
                             }
                         }
                     }

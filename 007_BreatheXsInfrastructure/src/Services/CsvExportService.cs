@@ -217,7 +217,7 @@ public class CsvExportService : ICsvExportService
     {
         try
         {
-            var p = new System.Diagnostics.Process
+            using var p = new System.Diagnostics.Process
             {
                 StartInfo = new ProcessStartInfo(filename)
                 {

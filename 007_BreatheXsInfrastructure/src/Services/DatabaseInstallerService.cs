@@ -27,13 +27,15 @@ public class DatabaseInstallerService : IDatabaseInstallerService
     {
         try
         {
+            // The tools may be installed already, and xcode-select then exits with a non-zero code.
             Command command = Cli.Wrap("xcode-select")
-                                 .WithArguments(["--install"]);
+                                 .WithArguments(["--install"])
+                                 .WithValidation(CommandResultValidation.None);
 
             await ExecuteCommandAsync(command);                                 
 
             command = Cli.Wrap("/bin/bash")
-                         .WithArguments(["-c", "\"$(curl -fsSL https://raw.githubusercontent.com/Homebrew/install/HEAD/install.sh)\""]);
+                         .WithArguments(["-c", "/bin/bash -c \"$(curl -fsSL https://raw.githubusercontent.com/Homebrew/install/HEAD/install.sh)\""]);
 
             await ExecuteCommandAsync(command);
 
@@ -76,7 +78,7 @@ public class DatabaseInstallerService : IDatabaseInstallerService
             _messageHub.Publish("Attempting database download, please wait...");
 
             Command command = Cli.Wrap("curl")
-                                 .WithArguments(["-o", DownloadedDatabaseFile, "https://fastdl.mongodb.org/windows/mongodb-windows-x86_64-8.2.5-signed.msi"]);
+                                 .WithArguments(["-f", "-o", DownloadedDatabaseFile, "https://fastdl.mongodb.org/windows/mongodb-windows-x86_64-8.2.5-signed.msi"]);
 
             await ExecuteCommandAsync(command);
 

@@ -28,6 +28,8 @@ namespace BreatheXs.Infrastructure.Services
         private List<IDevice> _devices;
         private List<Alarm> _triggeredAlarms;
         private List<string> _debugData;
+        // One start, poll or stop at a time.
+        private readonly SemaphoreSlim _runLock = new(1, 1);
 
         #endregion
         public LiveDataService(IAirXsComms airXsComms, ITelemetryService telemetryService, IAlarmService alarmService, IProcessSensorAlarmService processSensorAlarmService, IMessageHub messageHub, IAppSettingsService appSettingsService, IEmailService emailService, ILogger<LiveDataService> logger)
@@ -58,6 +60,7 @@ namespace BreatheXs.Infrastructure.Services
         // Starts the timer based on the interval saved in the settings that should start getting the device telemetry data. 
         public async Task<bool> StartAsync(List<IDevice> devices, List<ISensor> sensors, bool logData)
         {
+            await _runLock.WaitAsync();
             try
             {
                 Reset();
@@ -67,6 +70,7 @@ namespace BreatheXs.Infrastructure.Services
                 _triggeredAlarms = new List<Alarm>();
                 IsRunning = true;
 
+                _loggingTimer.Dispose();
                 _loggingTimer = new System.Timers.Timer();
                 _loggingTimer.Elapsed += LoggingTimer_Elapsed;
                 _loggingTimer.Interval = new TimeSpan(0, 0, _appSettingsService.Get().LoggingInterval).TotalMilliseconds;
@@ -87,10 +91,15 @@ namespace BreatheXs.Infrastructure.Services
             {
                 _logger.LogError(ex, nameof(StartAsync)); throw;
             }
+            finally
+            {
+                _runLock.Release();
+            }
         }
         // Stops the timer and sets the alarm end time.
         public async Task<bool> StopAsync()
         {
+            await _runLock.WaitAsync();
             try
             {
                 await UpdateAlarmsAsync();
@@ -105,18 +114,30 @@ namespace BreatheXs.Infrastructure.Services
                 AddDebugData($"Error stopping the live data service: {ex.Message}.");
                 _logger.LogError(ex, nameof(StopAsync)); throw;
             }
+            finally
+            {
+                _runLock.Release();
+            }
         }
 
         private async void LoggingTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // A tick that comes while a start, poll or stop is still running is skipped.
+            if (!await _runLock.WaitAsync(0))
+                return;
             try
             {
-                await GetLiveDataAsync();
+                if (IsRunning)
+                    await GetLiveDataAsync();
             }
             catch(Exception ex)
             {
                 AddDebugData($"Error: {ex.Message}.");
                 _logger.LogError(ex, nameof(LoggingTimer_Elapsed));
+            }
+            finally
+            {
+                _runLock.Release();
             }
         }
         // Resets the LiveDataService object for a new run.

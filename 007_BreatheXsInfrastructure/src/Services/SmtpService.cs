@@ -62,7 +62,19 @@ namespace BreatheXs.Infrastructure.Services
                 if (smtpSettings == null)
                     throw new NullReferenceException($"The email settings cannot be null.");
 
-                SmtpSettings settings = (SmtpSettings)EncryptEmailSettings(smtpSettings);
+                // Encrypt a copy, so the caller's settings stay readable and can be saved again.
+                SmtpSettings settings = (SmtpSettings)EncryptEmailSettings(new SmtpSettings
+                {
+                    Id = smtpSettings.Id,
+                    SmtpServer = smtpSettings.SmtpServer,
+                    Username = smtpSettings.Username,
+                    Password = smtpSettings.Password,
+                    Port = smtpSettings.Port,
+                    SendEmailAddress = smtpSettings.SendEmailAddress,
+                    ToAddress = smtpSettings.ToAddress,
+                    RequiresAuth = smtpSettings.RequiresAuth,
+                    UseSsl = smtpSettings.UseSsl
+                });
 
                 return await _genericRepository.UpdateAsync(settings, x => x.Id == smtpSettings.Id);
             }

@@ -151,8 +151,9 @@ public sealed class ScreenTests : IDisposable
     public async Task DataAnalysis_ViewChart_ForSelectedDevice_AddsTracesAndCountsAlarms()
     {
         string serial = DatabaseServicesTests.NewSerial("DA");
+        // The 10:15 row has no RCS (1min) reading.
         Assert.Equal(Status.Success, (await Get<IDeviceService>()
-            .ImportTelemetryFileAsync($"{serial}_1.2.2.axs", Sample("AX10001_1.2.2.axs", serial))).Status);
+            .ImportTelemetryFileAsync($"{serial}_1.2.2.axs", Sample("AX10001_1.2.2.axs", serial).Replace("10:15:00,0.11,", "10:15:00,,"))).Status);
         var cut = ctx.Render<DataAnalysis>();
 
         var devices = cut.WaitForElement(".telerik-multiselect");
@@ -171,6 +172,9 @@ public sealed class ScreenTests : IDisposable
             Assert.Equal("1", cut.Find("#alarms-tab .badge").TextContent.Trim());
         }, TimeSpan.FromSeconds(10));
         Assert.Contains(cut.FindComponent<PlotlyChart>().Instance.Data, t => t is Plotly.Blazor.Traces.Scatter s && s.Name!.Contains(serial));
+        // The measured average counts only the rows with an RCS (1min) reading.
+        var measured = cut.FindComponent<PlotlyChart>().Instance.Data.OfType<Plotly.Blazor.Traces.Scatter>().Single(s => s.Name!.EndsWith("Measured Average"));
+        Assert.Equal(new object[] { 0.04, 0.1, 0.11, 0.09 }, measured.Y);
         // The alarm annotation reaches the drawn chart.
         cut.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations["react"],
             react => System.Text.Json.JsonSerializer.Serialize(react.Arguments[2]).Contains("\"Alarm\"")), TimeSpan.FromSeconds(10));

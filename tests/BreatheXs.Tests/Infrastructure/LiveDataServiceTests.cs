@@ -88,4 +88,49 @@ public class LiveDataServiceTests(ServicesFixture fixture)
             appSettings.Save(settings);
         }
     }
+
+    [Fact]
+    public async Task StartedTwice_WithASensorTheMonitorDoesNotRead_FeedsTheChart_AndStopEndsThePolling()
+    {
+        string serial = DatabaseServicesTests.NewSerial("LT");
+        using var monitor = new StubProcess("AirXsDevice", port => $"--port {port} --serial {serial} --firmware 1.2.2 --rcs15 2.5");
+        var appSettings = Get<IAppSettingsService>();
+        var settings = appSettings.Get();
+        int interval = settings.LoggingInterval;
+        settings.LoggingInterval = 1;
+        appSettings.Save(settings);
+        var live = Get<ILiveDataService>();
+        var hub = Get<IMessageHub>();
+        int updates = 0;
+        Guid token = hub.Subscribe<Publish>(p => Interlocked.Increment(ref updates));
+        try
+        {
+            IDevice device = Get<IDeviceService>().Create(serial, new FirmwareVersion(1, 2, 2));
+            (device.Protocol, device.IP, device.Port) = (CommsProtocol.Ethernet, "127.0.0.1", monitor.Port);
+            // RCS (12hr) is read by monitors before firmware 1.2.2 only, as when such a monitor is selected too.
+            List<ISensor> sensors = [.. device.Sensors.FindAll(s => s.SensorName == "RCS (15min)"),
+                .. Get<IDeviceService>().Create(serial, new FirmwareVersion(1, 2, 1)).Sensors.FindAll(s => s.SensorName == "RCS (12hr)")];
+            Get<IChartService>().GenerateLiveChart([device], sensors);
+
+            Assert.True(await live.StartAsync([device], sensors, logData: false));
+            Assert.True(await live.StartAsync([device], sensors, logData: false));
+            for (int i = 0; i < 50 && Volatile.Read(ref updates) < 2; i++)
+                await Task.Delay(100);
+            Assert.True(await live.StopAsync());
+            Assert.True(updates >= 2, $"{updates} chart updates");
+
+            int stopped = Volatile.Read(ref updates);
+            await Task.Delay(2500);
+            Assert.Equal(stopped, Volatile.Read(ref updates));
+        }
+        finally
+        {
+            if (live.IsRunning)
+                await live.StopAsync();
+            hub.Unsubscribe(token);
+            settings = appSettings.Get();
+            settings.LoggingInterval = interval;
+            appSettings.Save(settings);
+        }
+    }
 }

@@ -26,6 +26,7 @@ public class SettingsAndOutputTests(ServicesFixture fixture)
         settings.SendEmailAddress = "monitor@example.org";
         settings.Port = 2525;
         Assert.True(await smtp.SaveAsync(settings));
+        Assert.True(await smtp.SaveAsync(settings)); // the same settings saved again, unchanged
 
         var stored = await Get<IGenericRepository>().GetSingleItemAsync<SmtpSettings>(x => x.Id == settings.Id);
         Assert.NotEqual(server, stored.SmtpServer);
@@ -48,6 +49,7 @@ public class SettingsAndOutputTests(ServicesFixture fixture)
             string connection = $"mongodb://10.9.8.7:27017/?appName={Guid.NewGuid():N}";
             settings.ConnectionString = connection;
             Assert.True(service.Save(settings));
+            Assert.True(service.Save(settings)); // the same settings saved again
 
             Assert.DoesNotContain("10.9.8.7", File.ReadAllText(path));
             Assert.Equal(connection, service.Get().ConnectionString);

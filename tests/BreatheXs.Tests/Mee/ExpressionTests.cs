@@ -38,6 +38,16 @@ namespace BreatheXs.Tests.Mee
             Assert.Equal(2.5, Bound("abs(x - 5)", ("x", 2.5)).Eval<double>());
         }
 
+        [Fact]
+        public void SpreadsheetFunctionsGiveTheirValues()
+        {
+            Assert.Equal(51090942171709440000m, Bound("fact(21)").Eval<decimal>());
+            Assert.Equal(2m, Bound("int(2.7)").Eval<decimal>());
+            Assert.True(Bound("isnumber(x)", ("x", "12")).Eval<bool>());
+            Assert.False(Bound("isnumber(x)", ("x", "1.2.3")).Eval<bool>());
+            Assert.Equal("xyx42", Bound("lpad(x, 5, 'xy')", ("x", "42")).Eval<string>());
+        }
+
         [Theory]
         [InlineData("x >=")]
         [InlineData("(1+2")]
