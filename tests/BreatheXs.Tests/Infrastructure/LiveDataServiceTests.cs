@@ -17,6 +17,33 @@ public class LiveDataServiceTests(ServicesFixture fixture)
 {
     private T Get<T>() where T : notnull => fixture.Services.GetRequiredService<T>();
 
+    /// <summary>Runs <paramref name="test"/> with a one-second logging interval and a count of the hub's Publish messages; then stops the service and puts the interval back.</summary>
+    private async Task WithOneSecondIntervalAsync(Func<ILiveDataService, Func<int>, Task> test)
+    {
+        var appSettings = Get<IAppSettingsService>();
+        var settings = appSettings.Get();
+        int interval = settings.LoggingInterval;
+        settings.LoggingInterval = 1;
+        appSettings.Save(settings);
+        var live = Get<ILiveDataService>();
+        var hub = Get<IMessageHub>();
+        int updates = 0;
+        Guid token = hub.Subscribe<Publish>(p => Interlocked.Increment(ref updates));
+        try
+        {
+            await test(live, () => Volatile.Read(ref updates));
+        }
+        finally
+        {
+            if (live.IsRunning)
+                await live.StopAsync();
+            hub.Unsubscribe(token);
+            settings = appSettings.Get();
+            settings.LoggingInterval = interval;
+            appSettings.Save(settings);
+        }
+    }
+
     [Fact]
     public async Task StartStop_WithLogData_StoresTelemetry_SavesOneAlarmEndedOnStop_MailsTheTickedDevice_AndFeedsTheChart()
     {
@@ -32,16 +59,7 @@ public class LiveDataServiceTests(ServicesFixture fixture)
         (smtpSettings.SmtpServer, smtpSettings.Port, smtpSettings.SendEmailAddress, smtpSettings.RequiresAuth, smtpSettings.UseSsl) =
             ("127.0.0.1", sink.Port, "monitor@example.org", false, false);
         await smtp.SaveAsync(smtpSettings);
-        var appSettings = Get<IAppSettingsService>();
-        var settings = appSettings.Get();
-        int interval = settings.LoggingInterval;
-        settings.LoggingInterval = 1;
-        appSettings.Save(settings);
-        var live = Get<ILiveDataService>();
-        var hub = Get<IMessageHub>();
-        int updates = 0;
-        Guid token = hub.Subscribe<Publish>(p => Interlocked.Increment(ref updates));
-        try
+        await WithOneSecondIntervalAsync(async (live, updates) =>
         {
             IDevice device = Get<IDeviceService>().Create(serial, new FirmwareVersion(1, 2, 2));
             device.Protocol = CommsProtocol.Ethernet;
@@ -57,12 +75,12 @@ public class LiveDataServiceTests(ServicesFixture fixture)
             DateTime started = DateTime.UtcNow.AddSeconds(-1);
 
             Assert.True(await live.StartAsync(devices, sensors, logData: true));
-            for (int i = 0; i < 100 && Volatile.Read(ref updates) < 3; i++)
+            for (int i = 0; i < 100 && updates() < 3; i++)
                 await Task.Delay(100);
             DateTime stopping = DateTime.UtcNow.AddMilliseconds(-1);
             Assert.True(await live.StopAsync());
 
-            Assert.True(updates >= 3, $"{updates} chart updates");
+            Assert.True(updates() >= 3, $"{updates()} chart updates");
             var logged = await Get<ITelemetryService>().GetBetweenDatesAsync(serial, started, DateTime.UtcNow.AddSeconds(5));
             Assert.True(logged.Count >= 3, $"{logged.Count} readings logged");
             Assert.All(logged, t => Assert.Equal(2.5, t.SensorReadings["RCS (15min)"]));
@@ -77,16 +95,7 @@ public class LiveDataServiceTests(ServicesFixture fixture)
             Assert.Equal(["site@example.org"], mail.To);
             Assert.Contains(serial, mail.Data);
             Assert.Contains("<td>Setpoint</td><td>1</td></tr><tr><td>Reading</td><td>2.5</td>", mail.Data);
-        }
-        finally
-        {
-            if (live.IsRunning)
-                await live.StopAsync();
-            hub.Unsubscribe(token);
-            settings = appSettings.Get();
-            settings.LoggingInterval = interval;
-            appSettings.Save(settings);
-        }
+        });
     }
 
     [Fact]
@@ -94,16 +103,7 @@ public class LiveDataServiceTests(ServicesFixture fixture)
     {
         string serial = DatabaseServicesTests.NewSerial("LT");
         using var monitor = new StubProcess("AirXsDevice", port => $"--port {port} --serial {serial} --firmware 1.2.2 --rcs15 2.5");
-        var appSettings = Get<IAppSettingsService>();
-        var settings = appSettings.Get();
-        int interval = settings.LoggingInterval;
-        settings.LoggingInterval = 1;
-        appSettings.Save(settings);
-        var live = Get<ILiveDataService>();
-        var hub = Get<IMessageHub>();
-        int updates = 0;
-        Guid token = hub.Subscribe<Publish>(p => Interlocked.Increment(ref updates));
-        try
+        await WithOneSecondIntervalAsync(async (live, updates) =>
         {
             IDevice device = Get<IDeviceService>().Create(serial, new FirmwareVersion(1, 2, 2));
             (device.Protocol, device.IP, device.Port) = (CommsProtocol.Ethernet, "127.0.0.1", monitor.Port);
@@ -114,23 +114,14 @@ public class LiveDataServiceTests(ServicesFixture fixture)
 
             Assert.True(await live.StartAsync([device], sensors, logData: false));
             Assert.True(await live.StartAsync([device], sensors, logData: false));
-            for (int i = 0; i < 50 && Volatile.Read(ref updates) < 2; i++)
+            for (int i = 0; i < 50 && updates() < 2; i++)
                 await Task.Delay(100);
             Assert.True(await live.StopAsync());
-            Assert.True(updates >= 2, $"{updates} chart updates");
+            Assert.True(updates() >= 2, $"{updates()} chart updates");
 
-            int stopped = Volatile.Read(ref updates);
+            int stopped = updates();
             await Task.Delay(2500);
-            Assert.Equal(stopped, Volatile.Read(ref updates));
-        }
-        finally
-        {
-            if (live.IsRunning)
-                await live.StopAsync();
-            hub.Unsubscribe(token);
-            settings = appSettings.Get();
-            settings.LoggingInterval = interval;
-            appSettings.Save(settings);
-        }
+            Assert.Equal(stopped, updates());
+        });
     }
 }
