@@ -1,6 +1,6 @@
 /*
  * AirXsDevice stands in for an AirXs particulate monitor. It is a plain Modbus slave that holds
- * the monitor's register map as the AirXs code (003_AirXsComms) reads it. It does not rebuild the
+ * the monitor's register map as the AirXs code (src/AirXsComms) reads it. It does not rebuild the
  * device: there is no sampling, no alarm logic and no logging. Readings stay as they are set. It
  * serves Modbus TCP on 127.0.0.1 and, if a serial device path is given, Modbus RTU on that device
  * (for example one end of a socat pty pair).
