@@ -6,7 +6,7 @@ namespace AlraFen
 {
     public static class Encryption
     {
-        static string trpleDESkey = "TRIPLEDES_KEY_PLACEHOLDR";
+        static string tripleDesKey = "TRIPLEDES_KEY_PLACEHOLDR";
 
         #region TripleDESEncrypt
 
@@ -14,11 +14,11 @@ namespace AlraFen
         {
             try
             {
-                trpleDESkey = trpleDESkey.PadRight(16, '-');
+                tripleDesKey = tripleDesKey.PadRight(16, '-');
                 var input_byte_array = Encoding.UTF8.GetBytes(input);
                 TripleDESCryptoServiceProvider tripleDES = new TripleDESCryptoServiceProvider
                 {
-                    Key = Encoding.UTF8.GetBytes(trpleDESkey),
+                    Key = Encoding.UTF8.GetBytes(tripleDesKey),
                     Mode = CipherMode.ECB,
                     Padding = PaddingMode.PKCS7
                 };
@@ -42,11 +42,11 @@ namespace AlraFen
         {
             try
             {
-                trpleDESkey = trpleDESkey.PadRight(16, '-');
+                tripleDesKey = tripleDesKey.PadRight(16, '-');
                 var input_byte_array = Convert.FromBase64String(input);
                 TripleDESCryptoServiceProvider tripleDES = new TripleDESCryptoServiceProvider
                 {
-                    Key = Encoding.UTF8.GetBytes(trpleDESkey),
+                    Key = Encoding.UTF8.GetBytes(tripleDesKey),
                     Mode = CipherMode.ECB,
                     Padding = PaddingMode.PKCS7
                 };
