@@ -94,8 +94,7 @@ namespace BreatheXs.Blazor.Shared
             {
                 // Stream is short lived, convert to a concrete type that can be returned and passed to the Import method
                 using var reader = new StreamReader(data);
-                string str = await reader.ReadToEndAsync();
-                return str;
+                return await reader.ReadToEndAsync();
             }
             catch (Exception ex)
             {
