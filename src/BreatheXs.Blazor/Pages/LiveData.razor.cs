@@ -368,7 +368,7 @@ namespace BreatheXs.Blazor.Pages
             builder.AddAttribute(4, "aria-labelledby", "alarms-tab");
 
             builder.OpenComponent<Table<Alarm>>(5);
-            builder.AddAttribute(6, "Items", (IEnumerable<Alarm>)alarms);
+            builder.AddAttribute(6, "Items", alarms);
             builder.AddAttribute(7, "PageSize", 15);
             builder.AddAttribute(8, "ChildContent", (RenderFragment)BuildAlarmColumns);
             builder.CloseComponent();

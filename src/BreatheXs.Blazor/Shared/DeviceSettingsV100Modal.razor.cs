@@ -206,7 +206,7 @@ namespace BreatheXs.Blazor.Shared
                         "Ther was an error uploading the device settings, please check the settings have been entered correctly.");
                 }
 
-                var success = await deviceService.UploadSettingsAsync((Jalmebex.Particulates.Interfaces.IComms)Device, Settings);
+                var success = await deviceService.UploadSettingsAsync(Device, Settings);
 
                 if (success)
                 {

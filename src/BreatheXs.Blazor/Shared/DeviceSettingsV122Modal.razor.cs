@@ -50,7 +50,7 @@ namespace BreatheXs.Blazor.Shared
                     throw new Exception("Ther was an error uploading the device settings, please check the settings have been entered correctly.");
                 }
 
-                var response = await deviceService.UploadSettingsAsync((IComms)Device, Settings);
+                var response = await deviceService.UploadSettingsAsync(Device, Settings);
 
                 if (response)
                 {
