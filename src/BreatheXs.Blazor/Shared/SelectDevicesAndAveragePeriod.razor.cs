@@ -47,10 +47,10 @@ public class SelectDevicesAndAveragePeriod : ComponentBase
         builder.AddAttribute(7, "TextField", "Name");
         builder.AddAttribute(8, "ValueField", "SerNo");
         builder.AddAttribute(9, "Filterable", true);
-        builder.AddAttribute(10, "OnChange", EventCallback.Factory.Create<object>(this, new Action(DeviceSelectionChanged)));
+        builder.AddAttribute(10, "OnChange", EventCallback.Factory.Create<object>(this, DeviceSelectionChanged));
         builder.AddAttribute(11, "Width", "200");
         builder.AddAttribute(12, "Value", _selectedDevices);
-        builder.AddAttribute(13, "ValueChanged", EventCallback.Factory.Create<List<string>>(this, new Action<List<string>>(value => { _selectedDevices = value; })));
+        builder.AddAttribute(13, "ValueChanged", EventCallback.Factory.Create<List<string>>(this, value => { _selectedDevices = value; }));
         builder.AddAttribute(14, "ValueExpression", (Expression<Func<List<string>>>)(() => _selectedDevices));
         builder.CloseComponent();
         builder.CloseElement();
@@ -62,7 +62,7 @@ public class SelectDevicesAndAveragePeriod : ComponentBase
         builder.AddAttribute(20, "class", "form-control");
         builder.AddAttribute(21, "Width", "250");
         builder.AddAttribute(22, "value", BindConverter.FormatValue(SelectedSensor));
-        builder.AddAttribute(23, "onchange", EventCallback.Factory.CreateBinder(this, new Action<string>(value => { SelectedSensor = value; }), SelectedSensor));
+        builder.AddAttribute(23, "onchange", EventCallback.Factory.CreateBinder(this, value => { SelectedSensor = value; }, SelectedSensor));
         builder.SetUpdatesAttributeName("value");
         if (_allSensors != null)
         {

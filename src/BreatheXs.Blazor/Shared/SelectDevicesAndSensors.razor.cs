@@ -49,10 +49,10 @@ public class SelectDevicesAndSensors : ComponentBase
         builder.AddAttribute(7, "TextField", "Name");
         builder.AddAttribute(8, "ValueField", "SerNo");
         builder.AddAttribute(9, "Filterable", true);
-        builder.AddAttribute(10, "OnChange", EventCallback.Factory.Create<object>(this, new Action(DeviceSelectionChanged)));
+        builder.AddAttribute(10, "OnChange", EventCallback.Factory.Create<object>(this, DeviceSelectionChanged));
         builder.AddAttribute(11, "Width", "200");
         builder.AddAttribute(12, "Value", _selectedDevices);
-        builder.AddAttribute(13, "ValueChanged", EventCallback.Factory.Create<List<string>>(this, new Action<List<string>>(value => { _selectedDevices = value; })));
+        builder.AddAttribute(13, "ValueChanged", EventCallback.Factory.Create<List<string>>(this, value => { _selectedDevices = value; }));
         builder.AddAttribute(14, "ValueExpression", (Expression<Func<List<string>>>)(() => _selectedDevices));
         builder.CloseComponent();
         builder.CloseElement();
@@ -69,7 +69,7 @@ public class SelectDevicesAndSensors : ComponentBase
         builder.AddAttribute(25, "Class", "form-control");
         builder.AddAttribute(26, "Width", "200");
         builder.AddAttribute(27, "Value", _selectedSensors);
-        builder.AddAttribute(28, "ValueChanged", EventCallback.Factory.Create<List<string>>(this, new Action<List<string>>(value => { _selectedSensors = value; })));
+        builder.AddAttribute(28, "ValueChanged", EventCallback.Factory.Create<List<string>>(this, value => { _selectedSensors = value; }));
         builder.AddAttribute(29, "ValueExpression", (Expression<Func<List<string>>>)(() => _selectedSensors));
         builder.CloseComponent();
         builder.CloseElement();

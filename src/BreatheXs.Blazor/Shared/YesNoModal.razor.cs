@@ -27,13 +27,13 @@ public class YesNoModal : ComponentBase
         builder.CloseElement();
         builder.AddMarkupContent(3, "\r\n    ");
         builder.OpenElement(4, "button");
-        builder.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(YesAsync)));
+        builder.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, YesAsync));
         builder.AddAttribute(6, "class", "btn btn-danger");
         builder.AddContent(7, "Yes");
         builder.CloseElement();
         builder.AddMarkupContent(8, "\r\n    ");
         builder.OpenElement(9, "button");
-        builder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(NoAsync)));
+        builder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, NoAsync));
         builder.AddAttribute(11, "class", "btn btn-primary span-right");
         builder.AddContent(12, "No");
         builder.CloseElement();
