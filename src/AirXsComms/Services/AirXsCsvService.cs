@@ -92,7 +92,6 @@ internal class AirXsCsvService : CsvService
                 }
                 else if (data.Length >= csvVersion.TelemetryRow + 1)
                 {
-                    int telemetryEnd = GetTelemetryEndRow(data);
                     return GetRows(data, csvVersion.TelemetryRow, GetTelemetryEndRow(data));
                 }
                 else
