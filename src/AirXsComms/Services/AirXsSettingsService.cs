@@ -511,8 +511,6 @@ namespace AirXsComms.Services
 
                 foreach (var subSetting in setting.SubSettings)
                 {
-                    _ = (int)subSetting.Address;
-
                     expression.Variables.Add(subSetting.Name, Convert.ChangeType(setting.Value, setting.Type));
 
                     data.Add(expression.Evaluate<ushort>(subSetting.Formula));
