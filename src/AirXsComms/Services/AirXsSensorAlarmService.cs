@@ -264,12 +264,12 @@ public class AirXsSensorAlarmService(IFormulaService formulaService, ILogger<Air
 
     private static bool GetAlarmEnabled(ushort data)
     {
-        return data switch
+        return (AlarmMode)data switch
         {
-            0 => false,
-            1 => false,
-            2 => true,
-            3 => true,
+            AlarmMode.DcPower => false,
+            AlarmMode.Disabled => false,
+            AlarmMode.AutoReset => true,
+            AlarmMode.Latching => true,
             _ => false,
         };
     }
