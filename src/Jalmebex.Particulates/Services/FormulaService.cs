@@ -98,7 +98,7 @@ public class FormulaService : IFormulaService
                 throw new IndexOutOfRangeException("The index supplied is greater than the length of the supplied Modbus data.");
             }
 
-            double value = byteOrder switch
+            return byteOrder switch
             {
                 ByteOrder.BigEndian => Math.Round(BitConverter.ToSingle(new byte[] { BitConverter.GetBytes(modbusData[index + 1])[0], BitConverter.GetBytes(modbusData[index + 1])[1], BitConverter.GetBytes(modbusData[index])[0], BitConverter.GetBytes(modbusData[index])[1] }, 0), 4),
                 ByteOrder.BigEndianBytesSwapped => Math.Round(BitConverter.ToSingle(new byte[] { BitConverter.GetBytes(modbusData[index + 1])[1], BitConverter.GetBytes(modbusData[index + 1])[0], BitConverter.GetBytes(modbusData[index])[1], BitConverter.GetBytes(modbusData[index])[0] }, 0), 4),
@@ -106,8 +106,6 @@ public class FormulaService : IFormulaService
                 ByteOrder.LittleEndianBytesSwapped => Math.Round(BitConverter.ToSingle(new byte[] { BitConverter.GetBytes(modbusData[index])[0], BitConverter.GetBytes(modbusData[index])[1], BitConverter.GetBytes(modbusData[index + 1])[0], BitConverter.GetBytes(modbusData[index + 1])[1] }, 0), 4),
                 _ => -1,
             };
-
-            return value;
         }
         catch (Exception ex)
         {
@@ -130,7 +128,7 @@ public class FormulaService : IFormulaService
                 throw new IndexOutOfRangeException("The index value supplied is greater than the length of the supplied Modbus data.");
             }
 
-            float value = byteOrder switch
+            return byteOrder switch
             {
                 ByteOrder.BigEndian => BitConverter.ToSingle(new byte[] { BitConverter.GetBytes(data[index + 1])[0], BitConverter.GetBytes(data[index + 1])[1], BitConverter.GetBytes(data[index])[0], BitConverter.GetBytes(data[index])[1] }, 0),
                 ByteOrder.BigEndianBytesSwapped => BitConverter.ToSingle(new byte[] { BitConverter.GetBytes(data[index + 1])[1], BitConverter.GetBytes(data[index + 1])[0], BitConverter.GetBytes(data[index])[1], BitConverter.GetBytes(data[index])[0] }, 0),
@@ -138,7 +136,6 @@ public class FormulaService : IFormulaService
                 ByteOrder.LittleEndianBytesSwapped => BitConverter.ToSingle(new byte[] { BitConverter.GetBytes(data[index])[0], BitConverter.GetBytes(data[index])[1], BitConverter.GetBytes(data[index + 1])[0], BitConverter.GetBytes(data[index + 1])[1] }, 0),
                 _ => -1,
             };
-            return value;
         }
         catch (Exception ex)
         {
@@ -161,7 +158,7 @@ public class FormulaService : IFormulaService
                 throw new IndexOutOfRangeException("The index value supplied is greater than the length of the supplied Modbus data.");
             }
 
-            int value = byteOrder switch
+            return byteOrder switch
             {
                 ByteOrder.BigEndian => BitConverter.ToInt32(new byte[] { BitConverter.GetBytes(data[index + 1])[0], BitConverter.GetBytes(data[index + 1])[1], BitConverter.GetBytes(data[index])[0], BitConverter.GetBytes(data[index])[1] }, 0),
                 ByteOrder.BigEndianBytesSwapped => BitConverter.ToInt32(new byte[] { BitConverter.GetBytes(data[index + 1])[1], BitConverter.GetBytes(data[index + 1])[0], BitConverter.GetBytes(data[index])[1], BitConverter.GetBytes(data[index])[0] }, 0),
@@ -169,7 +166,6 @@ public class FormulaService : IFormulaService
                 ByteOrder.LittleEndianBytesSwapped => BitConverter.ToInt32(new byte[] { BitConverter.GetBytes(data[index])[0], BitConverter.GetBytes(data[index])[1], BitConverter.GetBytes(data[index + 1])[0], BitConverter.GetBytes(data[index + 1])[1] }, 0),
                 _ => -1,
             };
-            return value;
         }
         catch (Exception ex)
         {
