@@ -16,8 +16,8 @@ namespace Jalmebex.Mee.Models.Functions
         }
         public object Execute(Dictionary<string, object> args, ExpressionContext dc)
         {
-            Regex objNotNumberPattern = new Regex("^-?\\d*\\.?\\d+$");
-            return objNotNumberPattern.IsMatch(MeeTextService.ToString(args["1"])) ? true : false;
+            Regex numberPattern = new Regex("^-?\\d*\\.?\\d+$");
+            return numberPattern.IsMatch(MeeTextService.ToString(args["1"])) ? true : false;
         }
     }
 }
