@@ -156,9 +156,9 @@ namespace BreatheXs.Infrastructure.Services
                 foreach (IDevice device in _devices)
                 {
                     AddDebugData($"Getting settings for device {device.Name}.");
-                    device.ByteOrder = await _airXsComms.GetByteOrderAsync((IComms)device);
-                    device.FirmwareVersion = await _airXsComms.GetModbusFirmwareVersionAsync((IComms)device);
-                    device.SensorAlarms = await _airXsComms.GetModbusAlarmsAsync((IComms)device, device.FirmwareVersion, device.SerNo, device.ByteOrder);
+                    device.ByteOrder = await _airXsComms.GetByteOrderAsync(device);
+                    device.FirmwareVersion = await _airXsComms.GetModbusFirmwareVersionAsync(device);
+                    device.SensorAlarms = await _airXsComms.GetModbusAlarmsAsync(device, device.FirmwareVersion, device.SerNo, device.ByteOrder);
                     device.LiveAlarms = new List<Alarm>();
                 }
                 return true;
@@ -181,7 +181,7 @@ namespace BreatheXs.Infrastructure.Services
                 foreach (IDevice device in _devices)
                 {
                     AddDebugData($"Getting telemetry data for device {device.Name}.");
-                    device.LatestTelemetry = await _airXsComms.GetModbusTelemetryAsync((IComms)device, device.FirmwareVersion, device.ByteOrder);                    
+                    device.LatestTelemetry = await _airXsComms.GetModbusTelemetryAsync(device, device.FirmwareVersion, device.ByteOrder);                    
                     if (device.LatestTelemetry != null && _logData)
                         await _telemetryService.InsertAsync(device.SerNo, device.LatestTelemetry);
 
