@@ -475,7 +475,7 @@ public sealed class ChartService : IChartService
     /// </summary>
     /// <param name="duration">The duration.</param>
     /// <exception cref="Exception"></exception>
-    private void RemoveExpiredLiveData(int duration = 30)
+    private void RemoveExpiredLiveData(int duration = ChartHistoryDuration)
     {
         try
         {
@@ -533,7 +533,7 @@ public sealed class ChartService : IChartService
     /// <param name="duration">The duration.</param>
     /// <returns></returns>
     /// <exception cref="System.Exception"></exception>
-    private Scatter GenerateLiveScatter(IDevice device, ISensor sensor, int duration = 30)
+    private Scatter GenerateLiveScatter(IDevice device, ISensor sensor, int duration = ChartHistoryDuration)
     {
         // Call it solid
         const string lineMode = "solid";
@@ -569,7 +569,7 @@ public sealed class ChartService : IChartService
     /// <param name="duration">The duration.</param>
     /// <returns></returns>
     /// <exception cref="System.Exception"></exception>
-    private List<object> GenerateFakeXAxisData(int duration = 30)
+    private List<object> GenerateFakeXAxisData(int duration = ChartHistoryDuration)
     {
         try
         {
@@ -596,7 +596,7 @@ public sealed class ChartService : IChartService
     /// <param name="duration">The duration.</param>
     /// <returns></returns>
     /// <exception cref="System.Exception"></exception>
-    private List<object> GenerateFakeYAxisData(double initialValue, int duration = 30)
+    private List<object> GenerateFakeYAxisData(double initialValue, int duration = ChartHistoryDuration)
     {
         try
         {
