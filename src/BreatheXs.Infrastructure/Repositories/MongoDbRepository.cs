@@ -493,23 +493,23 @@ public class MongoDbRepository : IGenericRepository, ITelemetryRepository
         try
         {
             // Create index for IDevice collection so we can find by id and serial number
-            var collection = database.GetCollection<IDevice>(typeof(IDevice).Name);
+            var deviceCollection = database.GetCollection<IDevice>(typeof(IDevice).Name);
 
-            var options = new CreateIndexOptions();
-            var indexModel = new CreateIndexModel<IDevice>(Builders<IDevice>.IndexKeys.Ascending(x => x.Id).Ascending(x => x.SerNo), options);
-            collection.Indexes.CreateOneAsync(indexModel);
+            var deviceOptions = new CreateIndexOptions();
+            var deviceIndexModel = new CreateIndexModel<IDevice>(Builders<IDevice>.IndexKeys.Ascending(x => x.Id).Ascending(x => x.SerNo), deviceOptions);
+            deviceCollection.Indexes.CreateOneAsync(deviceIndexModel);
 
             // Create index for Telemetry data collection so we can find by timestamp
-            var collection2 = database.GetCollection<TelemetryFile>(typeof(TelemetryFile).Name);
+            var telemetryFileCollection = database.GetCollection<TelemetryFile>(typeof(TelemetryFile).Name);
 
-            var options2 = new CreateIndexOptions();
-            var indexModel2 = new CreateIndexModel<TelemetryFile>(Builders<TelemetryFile>.IndexKeys.Ascending(x => x.Id).Ascending(x => x.SerNo).Ascending(x => x.Timestamp), options2);
-            collection2.Indexes.CreateOneAsync(indexModel2);
+            var telemetryFileOptions = new CreateIndexOptions();
+            var telemetryFileIndexModel = new CreateIndexModel<TelemetryFile>(Builders<TelemetryFile>.IndexKeys.Ascending(x => x.Id).Ascending(x => x.SerNo).Ascending(x => x.Timestamp), telemetryFileOptions);
+            telemetryFileCollection.Indexes.CreateOneAsync(telemetryFileIndexModel);
 
-            var collection3 = database.GetCollection<Alarm>(typeof(Alarm).Name);
-            var options3 = new CreateIndexOptions();
-            var indexModel3 = new CreateIndexModel<Alarm>(Builders<Alarm>.IndexKeys.Ascending(x => x.SerNo).Ascending(x => x.Timestamp), options3);
-            collection3.Indexes.CreateOneAsync(indexModel3);
+            var alarmCollection = database.GetCollection<Alarm>(typeof(Alarm).Name);
+            var alarmOptions = new CreateIndexOptions();
+            var alarmIndexModel = new CreateIndexModel<Alarm>(Builders<Alarm>.IndexKeys.Ascending(x => x.SerNo).Ascending(x => x.Timestamp), alarmOptions);
+            alarmCollection.Indexes.CreateOneAsync(alarmIndexModel);
         }
         catch (Exception ex)
         {
