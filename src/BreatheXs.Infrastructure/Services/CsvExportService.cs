@@ -11,14 +11,14 @@ namespace BreatheXs.Infrastructure.Services;
 /// <seealso cref="BreatheXs.Core.Services.ICsvExportService" />
 public class CsvExportService : ICsvExportService
 {
-    #region P
+    #region Private
 
     /// <summary>
     /// The logger
     /// </summary>
     private readonly ILogger<CsvExportService> _logger;
 
-    #endregion P
+    #endregion Private
 
     /// <summary>
     /// Initializes a new instance of the <see cref="CsvExportService"/> class.
