@@ -115,9 +115,7 @@ public class MongoDbRepository : IGenericRepository, ITelemetryRepository
         try
         {
             var collection = database.GetCollection<T>(typeof(T).Name);
-            var count = await collection.CountDocumentsAsync(predicate);
-
-            return count;
+            return await collection.CountDocumentsAsync(predicate);
         }
         catch (Exception ex)
         {
@@ -141,9 +139,7 @@ public class MongoDbRepository : IGenericRepository, ITelemetryRepository
         {
             var collection = database.GetCollection<T>(typeof(T).Name);
             var filter = Builders<T>.Filter.Empty;
-            var count = await collection!.CountDocumentsAsync(filter);
-
-            return count;
+            return await collection!.CountDocumentsAsync(filter);
         }
         catch (Exception ex)
         {
@@ -188,9 +184,7 @@ public class MongoDbRepository : IGenericRepository, ITelemetryRepository
         try
         {
             var collection = database.GetCollection<T>(typeof(T).Name);
-            var results = await collection.Find(Builders<T>.Filter.Empty).ToListAsync();
-
-            return results;
+            return await collection.Find(Builders<T>.Filter.Empty).ToListAsync();
         }
         catch (Exception ex)
         {
@@ -212,8 +206,7 @@ public class MongoDbRepository : IGenericRepository, ITelemetryRepository
     {
         try
         {
-            var collection = database.GetCollection<T>(typeof(T).Name).Find(predicate).ToList(default);
-            return collection;
+            return database.GetCollection<T>(typeof(T).Name).Find(predicate).ToList(default);
         }
         catch (Exception ex)
         {
@@ -235,8 +228,7 @@ public class MongoDbRepository : IGenericRepository, ITelemetryRepository
     {
         try
         {
-            var collection = await database.GetCollection<T>(typeof(T).Name).Find(predicate).ToListAsync();
-            return collection;
+            return await database.GetCollection<T>(typeof(T).Name).Find(predicate).ToListAsync();
         }
         catch (Exception ex)
         {
@@ -256,8 +248,7 @@ public class MongoDbRepository : IGenericRepository, ITelemetryRepository
     {
         try
         {
-            var collection = database.GetCollection<T>(typeof(T).Name).Find(predicate);
-            return await collection.SingleOrDefaultAsync();
+            return await database.GetCollection<T>(typeof(T).Name).Find(predicate).SingleOrDefaultAsync();
         }
         catch (Exception ex)
         {
@@ -410,9 +401,8 @@ public class MongoDbRepository : IGenericRepository, ITelemetryRepository
         try
         {
             var collection = database.GetCollection<Telemetry>($"Telemetry{serialNumber}");
-            var results = await collection.Find(x => x.Timestamp >= startDate && x.Timestamp <= endDate)
+            return await collection.Find(x => x.Timestamp >= startDate && x.Timestamp <= endDate)
                 .SortBy(x => x.Timestamp).ToListAsync();
-            return results;
         }
         catch (Exception ex)
         {
