@@ -392,8 +392,7 @@ public class DeviceService : IDeviceService
     {
         try
         {
-            ByteOrder byteOrder = await _airXsComms.GetByteOrderAsync(comms);
-            return byteOrder;
+            return await _airXsComms.GetByteOrderAsync(comms);
         }
         catch(Exception ex)
         {

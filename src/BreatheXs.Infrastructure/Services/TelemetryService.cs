@@ -25,8 +25,7 @@ namespace BreatheXs.Infrastructure.Services
         {
             try
             {
-                var result = await _telemetryRepository.SaveReadingAsync(serialNumber, telemetry);
-                return result;
+                return await _telemetryRepository.SaveReadingAsync(serialNumber, telemetry);
                 
             }
             catch (Exception ex)
@@ -40,8 +39,7 @@ namespace BreatheXs.Infrastructure.Services
         {
             try
             {
-                var result = await _telemetryRepository.SaveMultipleReadingsAsync(serialNumber, telemetries);
-                return result;
+                return await _telemetryRepository.SaveMultipleReadingsAsync(serialNumber, telemetries);
             }
             catch(Exception ex)
             {
@@ -54,8 +52,7 @@ namespace BreatheXs.Infrastructure.Services
         {
             try
             {
-                var data = await _telemetryRepository.GetReadingsForDeviceBetweenDatesAsync(serialNumber, startDate, endDate);
-                return data;
+                return await _telemetryRepository.GetReadingsForDeviceBetweenDatesAsync(serialNumber, startDate, endDate);
             }
             catch(Exception ex)
             {
