@@ -301,13 +301,11 @@ public sealed class ChartService : IChartService
     {
         try
         {
-            var newChartConfig = new Config
+            return new Config
             {
                 Responsive = true,
                 DisplayModeBar = Plotly.Blazor.ConfigLib.DisplayModeBarEnum.True,
             };
-
-            return newChartConfig;
         }
         catch (Exception e)
         {
@@ -329,7 +327,7 @@ public sealed class ChartService : IChartService
     {
         try
         {
-            var newChartLayout = new Layout
+            return new Layout
             {
                 Height = height,
                 YAxis = new List<YAxis>{
@@ -358,8 +356,6 @@ public sealed class ChartService : IChartService
                     }
                 },
             };
-
-            return newChartLayout;
         }
         catch (Exception e)
         {
@@ -379,7 +375,7 @@ public sealed class ChartService : IChartService
     {
         try
         {
-            var newChartLayout = new Layout
+            return new Layout
             {
                 Height = height,
                 YAxis = new List<YAxis>{
@@ -417,8 +413,6 @@ public sealed class ChartService : IChartService
                     }
                 },
             };
-
-            return newChartLayout;
         }
         catch (Exception e)
         {
