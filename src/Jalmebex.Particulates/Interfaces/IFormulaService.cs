@@ -10,7 +10,7 @@ namespace Jalmebex.Particulates.Interfaces;
 public interface IFormulaService
 {
     string ModbusToFloatFormula(ByteOrder byteOrder);
-    string ModbusToUInt32(ByteOrder byteOrder);
+    string ModbusToUInt32Formula(ByteOrder byteOrder);
     List<string> FloatToModbusFormula(ByteOrder byteOrder);
     double ConvertModbusToDouble(ushort[] data, int index, ByteOrder byteOrder);
     float ConvertModbusToFloat(ushort[] data, int index, ByteOrder byteOrder);

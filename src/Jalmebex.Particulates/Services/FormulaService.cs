@@ -33,7 +33,7 @@ public class FormulaService : IFormulaService
         }
     }
 
-    public string ModbusToUInt32(ByteOrder byteOrder)
+    public string ModbusToUInt32Formula(ByteOrder byteOrder)
     {
         try
         {
@@ -48,7 +48,7 @@ public class FormulaService : IFormulaService
         }
         catch (Exception ex)
         {
-            _logger.LogError(ex, $"{nameof(FormulaService)}.{nameof(ModbusToUInt32)}");
+            _logger.LogError(ex, $"{nameof(FormulaService)}.{nameof(ModbusToUInt32Formula)}");
             throw;
         }
     }
