@@ -269,8 +269,8 @@ public class ProcessSensorAlarmService : IProcessSensorAlarmService
     ///     Process the alarm setpoint
     /// </summary>
     /// <param name="sensorAlarm">alarm</param>
-    /// <param name="telemetry">telemetry</param>
-    internal bool ProcessAlarm(ISensorAlarm sensorAlarm, double telemetry)
+    /// <param name="reading">reading</param>
+    internal bool ProcessAlarm(ISensorAlarm sensorAlarm, double reading)
     {
         try
         {
@@ -279,7 +279,7 @@ public class ProcessSensorAlarmService : IProcessSensorAlarmService
             {
                 // Process the alarm setpoint
                 var formulaParser = new Expression(sensorAlarm.Formula);
-                formulaParser.Bind("x", telemetry);
+                formulaParser.Bind("x", reading);
                 formulaParser.Bind("setpoint", sensorAlarm.Setpoint);
                 return formulaParser.Eval<bool>();
             }
